@@ -68,9 +68,8 @@ public static class SantasGifts25GFX
 
     internal static void UnloadContent()
     {
-        // Only valid after LoadContent. The null-forgiving operator does no runtime check, so call
-        // this once per load.
-        effects!.ForEach(e => e?.Dispose());
+        // Does nothing when LoadContent never ran (no renderer) or the effects are already gone.
+        effects?.ForEach(e => e?.Dispose());
         effects = null;
     }
 

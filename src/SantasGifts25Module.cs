@@ -46,10 +46,8 @@ public class SantasGifts25Module : EverestModule {
         BezierPlumage.Load();
 
         VeryHeavyThrowable.Load();
-        DeathRedirectController.Load();
         TrafficLight.Load();
         BallAndChain.Load();
-        ChronoHelperGravityToFlagController.Load();
 
         MagicState.Load();
         BiuManager.Load();
@@ -63,18 +61,13 @@ public class SantasGifts25Module : EverestModule {
         // run and is not kept in the save.
         SpellData = new SpellData();
         
-        SoundWave.Load();
-        SoundWaveCollider.Load();
-        TaikoDrum.Load();
         StarfallCoveJankController.Load();
         SpellEditorTutorialMenu.Load();
 
         TennaText.Load();
-        global::FA_OnThrow.Load();
+        FA_OnThrow.Load();
         LuaCutsceneUtils.CoroutineWithCancelAction.Load();
         NoOshiroRefillComponent.Load();
-        FlagCustomCoreMessage.Load();
-        DontLoseSeedsUnderwaterController.Load();
 
         LobbyPlatinum.Load();
     }
@@ -97,7 +90,6 @@ public class SantasGifts25Module : EverestModule {
         VeryHeavyThrowable.Unload();
         TrafficLight.Unload();
         BallAndChain.Unload();
-        ChronoHelperGravityToFlagController.Unload();
 
         MagicState.Unload();
         BiuManager.Unload();
@@ -108,9 +100,6 @@ public class SantasGifts25Module : EverestModule {
         OnJump_Hooks.Unload();
         RenderTriggerController.Unload();
 
-        SoundWave.Unload();
-        SoundWaveCollider.Unload();
-        TaikoDrum.Unload();
         StarfallCoveJankController.Unload();  
         SpellEditorTutorialMenu.Unload();
 
@@ -119,8 +108,6 @@ public class SantasGifts25Module : EverestModule {
         Entities.LilacIsle.LilacIsleLevelInitializer.Unhook();  
         LuaCutsceneUtils.CoroutineWithCancelAction.Unload();
         NoOshiroRefillComponent.Unload();
-        FlagCustomCoreMessage.Unload();
-        DontLoseSeedsUnderwaterController.Unload();
 
         LobbyPlatinum.Unload();
     }

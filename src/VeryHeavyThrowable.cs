@@ -382,7 +382,7 @@ namespace Celeste.Mod.SantasGifts25
             }
             // The position is rounded and the sack nudged one pixel in the facing direction as it
             // leaves the player's hands.
-            Position = Position.Round();
+            Position = Calc.Round(Position);
             MoveH((int)Player.Facing);
             this.State = StNormal;
             this.Swap.Swap();

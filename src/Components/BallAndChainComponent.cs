@@ -113,7 +113,7 @@ internal class BallAndChainComponent : Component {
 
         /// <summary>
         /// Keeps one ball: a held one if any, else the one nearest the player. All others are
-        /// removed. Does nothing while any ball is transitioning.
+        /// removed. Does nothing while any ball is scripted (in transition under a cutscene).
         /// </summary>
         internal void DeduplicateBalls(Level level) {
 		BallAndChain target = null;
@@ -121,7 +121,7 @@ internal class BallAndChainComponent : Component {
 		BallAndChain[] bals = (from b in level.Tracker.GetEntities<BallAndChain>() select (BallAndChain)b).ToArray();
                 foreach(var bal in bals) {
                 	if (bal != null)
-                	if (bal.State == BallAndChain.States.Transitioning) {
+                	if (bal.State == BallAndChain.States.Scripted) {
 				return;
                     }
                     // Null balls and balls transitioning out are never chosen, so they get

@@ -1,5 +1,5 @@
 using Celeste.Mod.Entities;
-using Celeste.Mod.SantasGifts25.States.Spaceship;
+using static Celeste.Mod.SantasGifts25.States.Spaceship;
 using Monocle;
 namespace Celeste.Mod.SantasGifts25.Cutscenes {
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections;
 using Celeste.Mod.Entities;
-using Celeste.Mod.SantasGifts25.States.Airship;
+using static Celeste.Mod.SantasGifts25.States.Airship;
 using Monocle;
 
 namespace Celeste.Mod.SantasGifts25.Cutscenes;

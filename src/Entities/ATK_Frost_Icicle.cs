@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Monocle;
+using static Celeste.Celeste;
 using System.Collections;
 
 namespace Celeste.Mod.SantasGifts25.Entities;
@@ -32,8 +33,8 @@ public class ATK_Frost_Icicle(TriggerBoss boss, Player self) : TriggerBoss.Attac
     /// <summary>
     /// The icicle is tracked as an AttackObject, so tracker lookups for that type include it.
     /// </summary>
-    [TrackedAs(typeof(AttackObject))]
-    public class Icicle : AttackObject
+    [TrackedAs(typeof(TriggerBoss.AttackObject))]
+    public class Icicle : TriggerBoss.AttackObject
     {
         public float Angle;
 

@@ -21,7 +21,7 @@ public class ATK_Frost_Wind(TriggerBoss boss, Player self) : TriggerBoss.Attack(
         boss.Scene.Add(new WindControl());
         yield break;
     }
-    public class WindControl() : AttackObject(Vector2.Zero, 0f, 0f)
+    public class WindControl() : TriggerBoss.AttackObject(Vector2.Zero, 0f, 0f)
     {
         public override Collider MakeCollider() => null;
 

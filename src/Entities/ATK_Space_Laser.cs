@@ -29,7 +29,7 @@ public class ATK_Space_Laser(TriggerBoss boss, Player self) : TriggerBoss.Attack
         }
     }
 
-    public class Laser : AttackObject
+    public class Laser : TriggerBoss.AttackObject
     {
         private Player Target;
 

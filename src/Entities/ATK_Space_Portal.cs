@@ -24,7 +24,7 @@ public class ATK_Space_Portal(TriggerBoss boss, Player player) : TriggerBoss.Att
         yield break;
     }
 
-    private class Portal : AttackObject
+    private class Portal : TriggerBoss.AttackObject
     {
         public Portal(Vector2 pos) : base(pos, 0f, 0f)
         {
@@ -58,7 +58,7 @@ public class ATK_Space_Portal(TriggerBoss boss, Player player) : TriggerBoss.Att
         }
     }
 
-    public class Dart : AttackObject
+    public class Dart : TriggerBoss.AttackObject
     {
         public Dart(Vector2 pos, Vector2 speed) : base(pos, 5f, 1f)
         {

@@ -29,7 +29,7 @@ public class ATK_Space_Spiral(TriggerBoss boss, Player player) : TriggerBoss.Att
         }
     }
 
-    public class PBomb : AttackObject
+    public class PBomb : TriggerBoss.AttackObject
     {
         public PBomb(TriggerBoss boss, float angle) : base(boss.Center, 5f, 0f)
         {
@@ -51,7 +51,7 @@ public class ATK_Space_Spiral(TriggerBoss boss, Player player) : TriggerBoss.Att
                 state = true;
                 // The homing speed is scaled by 1000 and tweened at 1000, so the turn is nearly
                 // immediate.
-                TweenSpeed(PlayerTarget(this, Player) * 1000f, 1000f);
+                TweenSpeed(TriggerBoss.PlayerTarget(this, Player) * 1000f, 1000f);
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Collections;
 using Microsoft.Xna.Framework;
 using Monocle;
+using static Celeste.Celeste;
 
 namespace Celeste.Mod.SantasGifts25.Entities;
 
@@ -41,7 +42,7 @@ public class ATK_Wind_Gust(TriggerBoss boss, Player self) : TriggerBoss.Attack(b
         }
     }
 
-    public class WindGust : AttackObject
+    public class WindGust : TriggerBoss.AttackObject
     {
         private MTexture tex;
         private Vector2 origPos;

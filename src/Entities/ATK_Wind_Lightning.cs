@@ -61,7 +61,7 @@ public class ATK_Wind_Lightning : TriggerBoss.Attack
     }
 
 
-    public class Lightning(Vector2 pos) : AttackObject(pos, 15f, 0f)
+    public class Lightning(Vector2 pos) : TriggerBoss.AttackObject(pos, 15f, 0f)
     {
         private float t = 1f;
         public override void Render()

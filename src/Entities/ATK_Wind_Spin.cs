@@ -1,6 +1,7 @@
 using System.Collections;
 using Microsoft.Xna.Framework;
 using Monocle;
+using static Celeste.Celeste;
 
 namespace Celeste.Mod.SantasGifts25.Entities;
 
@@ -32,7 +33,7 @@ public class ATK_Wind_Spin(TriggerBoss boss, Player player) : TriggerBoss.Attack
         }
     }
 
-    public class Oribiter(TriggerBoss boss, float a) : AttackObject(boss.Center, 10f, 2f)
+    public class Oribiter(TriggerBoss boss, float a) : TriggerBoss.AttackObject(boss.Center, 10f, 2f)
     {
         private MTexture tex = GFX.Game["objects/BumpBlock/Center19"];
         private float angle = a;

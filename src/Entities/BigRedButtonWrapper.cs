@@ -1,4 +1,5 @@
 using Celeste.Mod.Entities;
+using Celeste.Mod.SantasGifts25.Utils;
 using Microsoft.Xna.Framework;
 using Monocle;
 using System;

@@ -41,7 +41,7 @@ public class FlagWhileInRoom : Entity
         level.Session.SetFlag(flag, !val);
     }
 
-    private void MapEditor_LoadLevel(On.Celeste.Editor.MapEditor.orig_LoadLevel orig, Celeste.Editor.MapEditor self, Celeste.Editor.LevelTemplate level, Vector2 at)
+    private void MapEditor_LoadLevel(On.Celeste.Editor.MapEditor.orig_LoadLevel orig, Editor.MapEditor self, Editor.LevelTemplate level, Vector2 at)
     {
         // Reset before the editor loads a room so the flag does not linger.
         UnsetFlag();

@@ -86,7 +86,7 @@ public class FrostBoss : TriggerBoss {
         return part;
     }
 
-    public override (ParticleType PAttack, ParticleType PWarn) MakePAttack() {
+    public override (ParticleType, ParticleType) MakePAttack() {
         return base.MakePAttack(new Color(0.3f, 0.5f, 1), new Color(0.5f, 0.7f, 1));
     }
 

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Celeste.Mod.Entities;
 using Monocle;
-using Celeste.Mod.Meta;
 
 namespace Celeste.Mod.SantasGifts25.Entities {
     [CustomEntity("SantasGifts25/Magnet")]

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 namespace Celeste.Mod.SantasGifts25.Entities;
 
 using System.Diagnostics.CodeAnalysis;
-using Celeste.Mod.Entities;
+using global::Celeste.Mod.Entities;
 using Monocle;
 using SantasGifts25.Utils;
 using SantasGifts25.UI;

@@ -116,7 +116,7 @@ public class StRefill : Refill {
         foreach (S entity in entities) {
             // Handlers rebuild from SourceData, so the copy starts in the entity's placed state,
             // not its current runtime state.
-            Handlers.Add(new T().SetEntity(entity.SourceData, Offset));
+            Handlers.Add(new T().ctor(entity.SourceData, Offset));
             originals.Add(entity);
         }
     }
@@ -131,7 +131,7 @@ public class StRefill : Refill {
                 sourceData.Values.Add("dir", entity.Direction);
             }
 
-            Handlers.Add(new Mod.SantasGifts25.SaveLoadHandlers.SL_Spikes().SetEntity(sourceData, Offset));
+            Handlers.Add(new Mod.SantasGifts25.SaveLoadHandlers.SL_Spikes().ctor(sourceData, Offset));
             originals.Add(entity);
         }
     }
@@ -146,7 +146,7 @@ public class StRefill : Refill {
                 sourceData.Values.Add("dir", spikeData.Get<GroupedTriggerSpikes.Directions>("direction"));
             }
 
-            Handlers.Add(new Mod.SantasGifts25.SaveLoadHandlers.SL_GroupedTriggerSpikes().SetEntity(sourceData, Offset));
+            Handlers.Add(new Mod.SantasGifts25.SaveLoadHandlers.SL_GroupedTriggerSpikes().ctor(sourceData, Offset));
             originals.Add(entity);
         }
     }
@@ -159,7 +159,7 @@ public class StRefill : Refill {
                 sourceData.Values.Add("dir", entity.Orientation);
             }
 
-            Handlers.Add(new Mod.SantasGifts25.SaveLoadHandlers.SL_Spring().SetEntity(sourceData, Offset));
+            Handlers.Add(new Mod.SantasGifts25.SaveLoadHandlers.SL_Spring().ctor(sourceData, Offset));
             originals.Add(entity);
         }
     }
@@ -211,7 +211,7 @@ public class StRefill : Refill {
     }
 
     private IEnumerator RefillRoutine(Player player) {
-        Celeste.Celeste.Freeze(0.05f);
+        Celeste.Freeze(0.05f);
         yield return null;
         level.Shake();
         sprite.Visible = (flash.Visible = false);

@@ -102,7 +102,7 @@ public class StormBoss : TriggerBoss {
         return part;
     }
 
-    public override (ParticleType PAttack, ParticleType PWarn) MakePAttack() {
+    public override (ParticleType, ParticleType) MakePAttack() {
         return base.MakePAttack(new Color(0.3f, 1, 0.5f), new Color(0.5f, 1, 0.7f));
     }
 }

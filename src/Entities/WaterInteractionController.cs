@@ -11,6 +11,10 @@ namespace Celeste.Mod.SantasGifts25.Entities;
 [CustomEntity("SantasGifts25/WaterInteractionController")]
 public class WaterInteractionController : Entity {
 	private readonly HashSet<string> affectedTypes;
+	public WaterInteractionController(EntityData data, Vector2 offset) : base(data.Position + offset) {
+		// A comma-separated list of type names or entity SIDs.
+		affectedTypes = new(data.Attr("affectedTypes", "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
+	}
 	public override void Awake(Scene scene) {
 		base.Awake(scene);
 		HashSet<Type> toBeAddedToIfItTurnsOutToBeEntitySids = new();
@@ -22,7 +26,7 @@ public class WaterInteractionController : Entity {
 				toBeAddedToIfItTurnsOutToBeEntitySids.Add(type);
 				continue;
 			}
-			List<Type> sidTypes = Celeste.Mod.Registry.EntityRegistry.GetKnownTypesFromSid(i);
+			List<Type> sidTypes = global::Celeste.Mod.Registry.EntityRegistry.GetKnownTypesFromSid(i);
 			foreach(Type _type in sidTypes) {
 				toBeAddedToIfItTurnsOutToBeEntitySids.Add(_type);
 			}

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Monocle;
 using Mono.Cecil.Cil;
 using MonoMod.Cil;
-using Celeste.Mod.SantasGifts25.Extensions;
 using Celeste.Mod.SantasGifts25.Triggers;
 using System;
 using System.Collections.Generic;

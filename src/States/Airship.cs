@@ -395,12 +395,12 @@ namespace Celeste.Mod.SantasGifts25.States
                 Tween diss = Tween.Create(Tween.TweenMode.Oneshot, null, 0.3f, start: true);
                 diss.OnUpdate = (t) =>
                 {
-                    Celeste.Glitch.Value = 0.4f * t.Eased;
+                    Glitch.Value = 0.4f * t.Eased;
                 };
                 Add(diss);
                 yield return 0.7f;
                 Audio.SetMusicParam("glitch", 0);
-                Celeste.Glitch.Value = 0f;
+                Glitch.Value = 0f;
                 Remove(diss);
                 yield return 0.8f;
                 Invincible = false;

@@ -92,7 +92,7 @@ public static class Spaceship {
 				dir = player.lastAim;
 			// The quarter turn makes an upward aim of (0, -1) give rotation zero, which implies
 			// the sprite art faces up.
-			sprite.Rotation = Calc.Angle(dir) + MathHelper.PiOverTwo;
+			sprite.Rotation = Calc.Angle(dir) + MathHelper.PiOver2;
 		}
 	}
 	

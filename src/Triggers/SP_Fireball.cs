@@ -97,7 +97,7 @@ public class SP_Fireball : MagicTrigger
         {
             base.Update();
 
-            foreach (var ice in CollideAll<IceBlock>())
+            foreach (IceBlock ice in CollideAll<IceBlock>())
             {
                 var _data = new EntityData();
                 _data.Position = ice.Position;

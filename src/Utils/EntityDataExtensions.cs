@@ -31,4 +31,16 @@ public static class EntityDataExtensions {
         }
         return defaultValue;
     }
+
+    /// <summary>
+    /// The attribute as text; a missing key gives defaultValue.
+    /// </summary>
+    public static string String(this EntityData entityData, string key, string defaultValue = "") =>
+        entityData.Attr(key, defaultValue);
+
+    /// <summary>
+    /// Two number attributes read as one vector; each missing key takes its part of defaultValue.
+    /// </summary>
+    public static Vector2 Vector2(this EntityData entityData, string xKey, string yKey, Vector2 defaultValue = default) =>
+        new(entityData.Float(xKey, defaultValue.X), entityData.Float(yKey, defaultValue.Y));
 }

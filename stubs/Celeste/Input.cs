@@ -1,4 +1,5 @@
 // Stand-in for the game's Input: the virtual buttons and sticks, each bound to one keyboard key the host can hold.
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Monocle;
@@ -26,6 +27,10 @@ public static class Input {
     public static readonly VirtualJoystick Aim = new(true);
     public static readonly VirtualJoystick Feather = new(true);
     public static int Grab_Toggle => 0;
+    public enum PrefixMode { Latest, Attached }
+    /// <summary>The index of the gamepad the game reads (the host plays on the keyboard; it stays 0).</summary>
+    public static int gamepad;
+    public static int Gamepad { get => gamepad; set => gamepad = value; }
 
     public static bool GrabCheck => Grab.Check;
     public static bool DashPressed => Dash.Pressed;
@@ -35,6 +40,19 @@ public static class Input {
         Aim.Value == Vector2.Zero ? Vector2.UnitX * (int)defaultFacing : Aim.Value;
 
     public static void Rumble(RumbleStrength strength, RumbleLength length) { }
+
+    /// <summary>Whether prompts show controller buttons (the controller has focus).</summary>
+    public static bool GuiInputController(PrefixMode mode = PrefixMode.Latest) => MInput.ControllerHasFocus;
+
+    /// <summary>The first key a button is bound to.</summary>
+    public static Keys FirstKey(VirtualButton button) => button.Keys.FirstOrDefault();
+
+    /// <summary>The prompt icon of a button's key, or the fallback icon when it has none.</summary>
+    public static MTexture GuiButton(VirtualButton button, string fallback = "controls/keyboard/oemquestion") =>
+        GuiButton(button, PrefixMode.Latest, fallback);
+    public static MTexture GuiButton(VirtualButton button, PrefixMode mode, string fallback = "controls/keyboard/oemquestion") =>
+        button.Keys.Count == 0 ? GFX.Gui[fallback] : GFX.Gui["controls/keyboard/" + FirstKey(button).ToString().ToLowerInvariant()];
+
 }
 
 public enum RumbleStrength { Light, Medium, Strong, Climb }

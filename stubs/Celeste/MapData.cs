@@ -98,6 +98,8 @@ public class LevelData {
     public bool Underwater;
     public string Music = "";
     public Vector2 Position { get => new(Bounds.X, Bounds.Y); set { Bounds.X = (int)value.X; Bounds.Y = (int)value.Y; } }
+    public Vector2? DefaultSpawn => Spawns.Count > 0 ? Spawns[0] : null;
+    public Rectangle TileBounds => new(Bounds.X / 8, Bounds.Y / 8, Bounds.Width / 8, Bounds.Height / 8);
     public int TileWidth => Bounds.Width / 8;
     public int TileHeight => Bounds.Height / 8;
 
@@ -113,6 +115,14 @@ public class MapData {
     public AreaKey Area;
 
     public LevelData Get(string levelName) => Levels.Find(l => l.Name == levelName);
+
+    /// <summary>The bounds of all rooms, in 8 px tiles.</summary>
+    public Rectangle TileBounds {
+        get {
+            Rectangle b = Bounds;
+            return new Rectangle(b.X / 8, b.Y / 8, (int)Math.Ceiling(b.Width / 8f), (int)Math.Ceiling(b.Height / 8f));
+        }
+    }
 
     public LevelData GetAt(Vector2 at) => Levels.Find(l => l.Bounds.Contains((int)at.X, (int)at.Y));
 
@@ -136,9 +146,26 @@ public struct AreaKey {
 
 public enum AreaMode { Normal, BSide, CSide }
 
+/// <summary>A chapter: its SID and name, and the map the host loaded for it. Get finds a loaded one by SID.</summary>
 public class AreaData {
+    public static readonly List<AreaData> Areas = new();
     public string SID = "";
     public string Name = "";
+    public int ID;
+    public MapData Map;
+
+    public static AreaData Get(string sid) => Areas.Find(a => a.SID == sid);
+    public static AreaData Get(AreaKey area) => Get(area.SID);
+
+    public static void Register(MapData map) {
+        map.Data.Map = map;
+        if (Areas.Contains(map.Data)) return;
+        Areas.RemoveAll(a => a.SID == map.Data.SID);
+        map.Data.ID = Areas.Count;
+        Areas.Add(map.Data);
+    }
+
+    public AreaKey ToKey(AreaMode mode = AreaMode.Normal) => new(ID, mode) { SID = SID };
 }
 
 public static class BinaryPacker {

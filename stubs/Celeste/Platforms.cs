@@ -22,7 +22,10 @@ public abstract class Platform : Entity {
     public bool Safe;
     public bool BlockWaterfalls = true;
     public int SurfaceSoundIndex = 8;
-    public Action<Vector2> OnDashCollide;
+    public DashCollision OnDashCollide;
+    public Vector2 Shake;
+    public float shakeTimer;
+    public bool shaking;
     public Vector2 movementCounter;
 
     protected Platform(Vector2 position, bool safe) : base(position) => Safe = safe;
@@ -57,9 +60,33 @@ public abstract class Platform : Entity {
     public void ZeroRemainderX() => movementCounter.X = 0f;
     public void ZeroRemainderY() => movementCounter.Y = 0f;
 
+    /// <summary>While shaking, Shake jitters by a pixel each frame and OnShake hears each change.</summary>
+    public override void Update() {
+        base.Update();
+        if (!shaking) return;
+        if (shakeTimer > 0f && (shakeTimer -= Engine.DeltaTime) <= 0f) { StopShaking(); return; }
+        Vector2 next = new(Calc.Random.Next(3) - 1, Calc.Random.Next(3) - 1);
+        OnShake(next - Shake);
+        Shake = next;
+    }
+
     public virtual void OnShake(Vector2 amount) { }
-    public void StartShaking(float time = 0f) { }
-    public void StopShaking() { }
+
+    /// <summary>Shakes for time seconds, or until StopShaking when time is 0.</summary>
+    public void StartShaking(float time = 0f) {
+        shaking = true;
+        shakeTimer = time;
+    }
+
+    public void StopShaking() {
+        shaking = false;
+        if (Shake != Vector2.Zero) OnShake(-Shake);
+        Shake = Vector2.Zero;
+    }
+
+    public virtual int GetLandSoundIndex(Entity entity) => SurfaceSoundIndex;
+    public virtual int GetWallSoundIndex(Player player, int side) => SurfaceSoundIndex;
+    public virtual int GetStepSoundIndex(Entity entity) => SurfaceSoundIndex;
 }
 
 [Tracked(true)]
@@ -80,6 +107,8 @@ public class Solid : Platform {
         MoveV(Speed.Y * Engine.DeltaTime);
     }
 
+    public HashSet<Actor> riders = new();
+
     public List<Actor> GetRiders() => Scene.Tracker.GetEntities<Actor>().Cast<Actor>().Where(a => a.IsRiding(this)).ToList();
     public Player GetPlayerRider() => Scene.Tracker.GetEntities<Player>().Cast<Player>().FirstOrDefault(p => p.IsRiding(this));
     public bool HasPlayerRider() => GetPlayerRider() != null;
@@ -92,7 +121,8 @@ public class Solid : Platform {
 
     /// <summary>Moves by whole pixels; riders move along, actors in the way are pushed (and squished against other solids).</summary>
     private void MoveExact(Vector2 move) {
-        List<Actor> riders = Scene == null ? new() : GetRiders();
+        riders.Clear();
+        if (Scene != null) riders.UnionWith(GetRiders());
         Position += move;
         if (Scene == null) return;
         bool was = Collidable;
@@ -161,7 +191,7 @@ public class Actor : Entity {
         if (!TrySquishWiggle(data)) RemoveSelf();
     }
 
-    protected bool TrySquishWiggle(CollisionData data, int wiggleX = 3, int wiggleY = 3) {
+    public bool TrySquishWiggle(CollisionData data, int wiggleX = 3, int wiggleY = 3) {
         for (int dx = 0; dx <= wiggleX; dx++)
             for (int dy = 0; dy <= wiggleY; dy++)
                 foreach (Vector2 d in new[] { new Vector2(dx, dy), new Vector2(-dx, dy), new Vector2(dx, -dy), new Vector2(-dx, -dy) })
@@ -239,4 +269,6 @@ public class Actor : Entity {
     }
     public void ZeroRemainderX() => movementCounter.X = 0f;
     public void ZeroRemainderY() => movementCounter.Y = 0f;
+    public bool MoveToX(float toX, Collision onCollide = null) => MoveH(toX - ExactPosition.X, onCollide);
+    public bool MoveToY(float toY, Collision onCollide = null) => MoveV(toY - ExactPosition.Y, onCollide);
 }

@@ -1,4 +1,5 @@
-// Stand-in for the game's Session: the current map and room, flags, counters and sliders.
+// Stand-in for the game's Session (the current map and room, flags, counters and sliders) and SaveData (the assist options).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -26,15 +27,29 @@ public class Session {
     public List<Slider> Sliders = new();
     public HashSet<EntityID> DoNotLoad = new();
     public HashSet<EntityID> Keys = new();
+    public HashSet<EntityID> Strawberries = new();
     public int Deaths;
     public int DeathsInCurrentLevel;
     public bool Dreaming;
     public float Time;
+    public PlayerInventory Inventory = PlayerInventory.Default;
+    public AudioState Audio = new();
+    public int Dashes = 1;
+    public int DashesAtLevelStart = 1;
 
     public Session(MapData mapData) {
         MapData = mapData;
+        Area = mapData.Area;
+        AreaData.Register(mapData);
         Level = mapData.Levels.FirstOrDefault()?.Name;
     }
+
+    /// <summary>A fresh session of a map the host has loaded (found by its SID).</summary>
+    public Session(AreaKey area) : this(AreaData.Get(area.SID)?.Map ?? throw new ArgumentException("No map loaded for " + area.SID)) =>
+        Area = area;
+
+    /// <summary>Records the dash count the room was entered with.</summary>
+    public void UpdateLevelStartDashes() => DashesAtLevelStart = Dashes;
 
     public LevelData LevelData => MapData.Get(Level);
 
@@ -64,4 +79,18 @@ public class Session {
         if (s == null) Sliders.Add(s = new Slider { Key = slider });
         s.Value = value;
     }
+}
+
+/// <summary>The game's save file: here only the assist options the code reads.</summary>
+public class SaveData {
+    public static SaveData Instance = new();
+    public Assists Assists;
+}
+
+public struct Assists {
+    public bool Invincible;
+    public bool DashAssist;
+    public bool SuperDashing;
+    public bool NoGrabbing;
+    public bool MirrorMode;
 }

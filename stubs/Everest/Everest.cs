@@ -14,18 +14,37 @@ public static class Everest {
 
     public static class Events {
         public static class Level {
-            public delegate void LoadLevelHandler(Celeste.Level level, Celeste.Player.IntroTypes playerIntro, bool isFromLoader);
+            public delegate void LoadLevelHandler(global::Celeste.Level level, global::Celeste.Player.IntroTypes playerIntro, bool isFromLoader);
             public static event LoadLevelHandler OnLoadLevel;
-            internal static void LoadLevel(Celeste.Level level, Celeste.Player.IntroTypes intro, bool fromLoader) => OnLoadLevel?.Invoke(level, intro, fromLoader);
+            internal static void LoadLevel(global::Celeste.Level level, global::Celeste.Player.IntroTypes intro, bool fromLoader) => OnLoadLevel?.Invoke(level, intro, fromLoader);
+
+            public delegate void ExitHandler(global::Celeste.Level level, LevelExit exit, LevelExit.Mode mode, Session session, HiresSnow snow);
+            /// <summary>The level is left (saved and quit, given up, restarted, completed...).</summary>
+            public static event ExitHandler OnExit;
+            internal static void Exit(global::Celeste.Level level, LevelExit exit, LevelExit.Mode mode, Session session, HiresSnow snow) =>
+                OnExit?.Invoke(level, exit, mode, session, snow);
+
+            public delegate void CreatePauseMenuButtonsHandler(global::Celeste.Level level, TextMenu menu, bool minimal);
+            /// <summary>The pause menu's buttons were made; handlers may add or insert their own.</summary>
+            public static event CreatePauseMenuButtonsHandler OnCreatePauseMenuButtons;
+            internal static void CreatePauseMenuButtons(global::Celeste.Level level, TextMenu menu, bool minimal) =>
+                OnCreatePauseMenuButtons?.Invoke(level, menu, minimal);
         }
 
         public static class Player {
-            public static event Action<Celeste.Player> OnSpawn;
-            public static event Action<Celeste.Player> OnDie;
-            public static event Action<Celeste.Player> OnRegisterStates;
-            internal static void Spawn(Celeste.Player player) => OnSpawn?.Invoke(player);
-            internal static void Die(Celeste.Player player) => OnDie?.Invoke(player);
-            internal static void RegisterStates(Celeste.Player player) => OnRegisterStates?.Invoke(player);
+            public static event Action<global::Celeste.Player> OnSpawn;
+            public static event Action<global::Celeste.Player> OnDie;
+            public static event Action<global::Celeste.Player> OnRegisterStates;
+            internal static void Spawn(global::Celeste.Player player) => OnSpawn?.Invoke(player);
+            internal static void Die(global::Celeste.Player player) => OnDie?.Invoke(player);
+            internal static void RegisterStates(global::Celeste.Player player) => OnRegisterStates?.Invoke(player);
+        }
+
+        public static class AssetReload {
+            public delegate void ReloadHandler(bool silent);
+            /// <summary>After the game's assets were reloaded (silent: without the reload screen).</summary>
+            public static event ReloadHandler OnAfterReload;
+            internal static void AfterReload(bool silent) => OnAfterReload?.Invoke(silent);
         }
     }
 
@@ -54,6 +73,7 @@ public static class Everest {
 
     /// <summary>Loads a module as the loader does: registers its types, constructs it, loads settings, Load, Initialize.</summary>
     public static EverestModule LoadModule(Assembly assembly, EverestModuleMetadata metadata) {
+        WorldRegistry.RegisterVanilla();
         Tracker.Register(assembly);
         EntityRegistry.Register(assembly);
         Engine.Commands.Register(assembly);
@@ -85,6 +105,21 @@ public static class Everest {
             foreach (Type t in assembly.GetTypes())
                 foreach (Backdrops.CustomBackdropAttribute a in t.GetCustomAttributes<Backdrops.CustomBackdropAttribute>())
                     foreach (string id in a.IDs) Backdrops[id] = t;
+        }
+
+        /// <summary>
+        /// The [CustomBackdrop] registered under the element's name, made with its (BinaryPacker.Element) constructor or
+        /// a parameterless one; null when no module registered that name.
+        /// </summary>
+        public static Backdrop CreateBackdrop(BinaryPacker.Element element) {
+            if (!Backdrops.TryGetValue(element.Name, out Type type)) return null;
+            ConstructorInfo withData = type.GetConstructor(new[] { typeof(BinaryPacker.Element) });
+            try {
+                return (Backdrop)(withData != null ? withData.Invoke(new object[] { element }) : Activator.CreateInstance(type));
+            } catch (TargetInvocationException e) {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
         }
     }
 }

@@ -8,8 +8,11 @@ namespace MonoMod.Utils;
 
 public class DynamicData {
     private static readonly ConditionalWeakTable<object, DynamicData> table = new();
+    private static readonly ConditionalWeakTable<object, Dictionary<string, object>> extras = new();
+    private static readonly Dictionary<Type, Dictionary<string, object>> staticExtras = new();
     private const BindingFlags Flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-    private readonly Dictionary<string, object> extra = new();
+    /// <summary>The extra named data of the target, shared by every DynamicData made for the same object.</summary>
+    private readonly Dictionary<string, object> extra;
     public object Target { get; }
     public Type TargetType { get; }
 
@@ -17,6 +20,8 @@ public class DynamicData {
     public DynamicData(Type type, object obj = null) {
         TargetType = type;
         Target = obj;
+        if (obj != null) extra = extras.GetValue(obj, _ => new());
+        else if (!staticExtras.TryGetValue(type, out extra)) staticExtras[type] = extra = new();
     }
 
     public static DynamicData For(object obj) => table.GetValue(obj, o => new DynamicData(o));

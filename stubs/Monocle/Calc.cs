@@ -16,6 +16,9 @@ public static class Calc {
     public const float Down = MathHelper.PiOver2;
     public const float DtR = MathHelper.Pi / 180f;
     public const float RtD = 180f / MathHelper.Pi;
+    public const float DegToRad = MathHelper.Pi / 180f;
+    public const float HalfPI = MathHelper.PiOver2;
+    public const float TAU = MathHelper.TwoPi;
 
     public static void PushRandom(int seed) { randomStack.Push(Random); Random = new Random(seed); }
     public static void PushRandom(Random random) { randomStack.Push(Random); Random = random; }
@@ -32,6 +35,12 @@ public static class Calc {
     public static float NextAngle(this Random random) => random.NextFloat() * MathHelper.TwoPi;
     public static bool Chance(this Random random, float chance) => random.NextFloat() < chance;
     public static int Facing(this Random random) => random.Next(2) == 0 ? -1 : 1;
+    /// <summary>A random step of -1, 0 or 1 on each axis, never both 0.</summary>
+    public static Vector2 ShakeVector(this Random random) {
+        Vector2 v;
+        do v = new Vector2(random.Next(-1, 2), random.Next(-1, 2)); while (v == Vector2.Zero);
+        return v;
+    }
 
     public static float Approach(float val, float target, float maxMove) =>
         val <= target ? Math.Min(val + maxMove, target) : Math.Max(val - maxMove, target);
@@ -87,6 +96,7 @@ public static class Calc {
     public static Vector2 SafeNormalize(this Vector2 vec, Vector2 ifZero, float length = 1f) =>
         vec == Vector2.Zero ? ifZero * length : Vector2.Normalize(vec) * length;
     public static Vector2 Perpendicular(this Vector2 vector) => new(-vector.Y, vector.X);
+    public static Vector2 XComp(this Vector2 vec) => new(vec.X, 0f);
     public static Vector2 Floor(this Vector2 val) => new((float)Math.Floor(val.X), (float)Math.Floor(val.Y));
     public static Vector2 Ceiling(this Vector2 val) => new((float)Math.Ceiling(val.X), (float)Math.Ceiling(val.Y));
     public static Vector2 Round(this Vector2 val) => new((float)Math.Round(val.X), (float)Math.Round(val.Y));

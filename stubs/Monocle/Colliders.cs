@@ -17,8 +17,8 @@ public abstract class Collider {
     public abstract float Height { get; set; }
     public abstract float Left { get; set; }
     public abstract float Top { get; set; }
-    public float Right { get => Left + Width; set => Left = value - Width; }
-    public float Bottom { get => Top + Height; set => Top = value - Height; }
+    public virtual float Right { get => Left + Width; set => Left = value - Width; }
+    public virtual float Bottom { get => Top + Height; set => Top = value - Height; }
     public float CenterX { get => Left + Width / 2f; set => Left = value - Width / 2f; }
     public float CenterY { get => Top + Height / 2f; set => Top = value - Height / 2f; }
     public Vector2 Size => new(Width, Height);
@@ -235,8 +235,10 @@ public class ColliderList : Collider {
 
     public override float Left { get => colliders.Min(c => c.Left); set { float d = value - Left; foreach (Collider c in colliders) c.Position.X += d; } }
     public override float Top { get => colliders.Min(c => c.Top); set { float d = value - Top; foreach (Collider c in colliders) c.Position.Y += d; } }
-    public override float Width { get => colliders.Max(c => c.Right) - Left; set => throw new NotSupportedException(); }
-    public override float Height { get => colliders.Max(c => c.Bottom) - Top; set => throw new NotSupportedException(); }
+    public override float Right { get => colliders.Max(c => c.Right); set => Left += value - Right; }
+    public override float Bottom { get => colliders.Max(c => c.Bottom); set => Top += value - Bottom; }
+    public override float Width { get => Right - Left; set => throw new NotSupportedException(); }
+    public override float Height { get => Bottom - Top; set => throw new NotSupportedException(); }
 
     public override Collider Clone() => new ColliderList(colliders.Select(c => c.Clone()).ToArray());
     public override bool Collide(Vector2 point) => colliders.Any(c => c.Collide(point));

@@ -22,6 +22,8 @@ public class Commands {
     private readonly Dictionary<string, MethodInfo> commands = new(StringComparer.OrdinalIgnoreCase);
     /// <summary>Where Log writes; the host prints it.</summary>
     public Action<string> Output = Console.WriteLine;
+    /// <summary>Whether the debug console is open: the host has none, so it stays closed.</summary>
+    public bool Open;
 
     /// <summary>Registers every static [Command] method of an assembly.</summary>
     public void Register(Assembly assembly) {

@@ -6,7 +6,10 @@ using Microsoft.Xna.Framework;
 
 namespace Monocle;
 
-/// <summary>Steps an IEnumerator once a frame: null waits a frame, a float waits that many seconds, an IEnumerator runs nested.</summary>
+/// <summary>
+/// Steps an IEnumerator once a frame: null waits a frame, a float waits that many seconds, an IEnumerator runs nested,
+/// a SwapImmediately ends the current one and runs its inner one in its place, starting in the same frame.
+/// </summary>
 public class Coroutine : Component {
     public bool RemoveOnComplete = true;
     public bool UseRawDeltaTime;
@@ -38,6 +41,11 @@ public class Coroutine : Component {
                 case int i: waitTimer = i; break;
                 case float f: waitTimer = f; break;
                 case IEnumerator inner: enumerators.Push(inner); break;
+                case SwapImmediately swap:
+                    enumerators.Pop();
+                    enumerators.Push(swap.Inner);
+                    Update();
+                    break;
             }
         } else if (!ended) {
             enumerators.Pop();
@@ -68,6 +76,12 @@ public class Coroutine : Component {
     }
 
     public IEnumerator Current => enumerators.Count > 0 ? enumerators.Peek() : null;
+}
+
+/// <summary>Yielded from a coroutine: swap the running routine for this one at once.</summary>
+public class SwapImmediately {
+    public IEnumerator Inner;
+    public SwapImmediately(IEnumerator inner) => Inner = inner;
 }
 
 public class Alarm : Component {
@@ -237,6 +251,7 @@ public class StateMachine : Component {
     private Func<int>[] updates;
     private Action[] ends;
     private Func<IEnumerator>[] coroutines;
+    private string[] names;
     private readonly Coroutine currentCoroutine;
     public bool ChangedStates;
     public bool Log;
@@ -249,6 +264,7 @@ public class StateMachine : Component {
         updates = new Func<int>[maxStates];
         ends = new Action[maxStates];
         coroutines = new Func<IEnumerator>[maxStates];
+        names = new string[maxStates];
         currentCoroutine = new Coroutine();
         currentCoroutine.RemoveOnComplete = false;
     }
@@ -305,6 +321,22 @@ public class StateMachine : Component {
         return index;
     }
 
+    /// <summary>Appends a named state after the existing ones and returns its number.</summary>
+    public int AddState(string name, Func<int> onUpdate, Func<IEnumerator> coroutine = null, Action begin = null, Action end = null) {
+        int index = AddState(onUpdate, coroutine, begin, end);
+        SetStateName(index, name);
+        return index;
+    }
+
+    /// <summary>A state's name: the one set, else its number as text.</summary>
+    public string GetStateName(int state) =>
+        state >= 0 && state < names.Length && names[state] != null ? names[state] : state.ToString();
+
+    public void SetStateName(int state, string name) {
+        EnsureSize(state + 1);
+        names[state] = name;
+    }
+
     public int StateCount => updates.Length;
 
     private void EnsureSize(int size) {
@@ -313,9 +345,10 @@ public class StateMachine : Component {
         Array.Resize(ref updates, size);
         Array.Resize(ref ends, size);
         Array.Resize(ref coroutines, size);
+        Array.Resize(ref names, size);
     }
 
-    public void ReflectState(Entity from, int index, string name) { }
+    public void ReflectState(Entity from, int index, string name) => SetStateName(index, name);
 
     public override void Update() {
         ChangedStates = false;

@@ -12,12 +12,21 @@ public class Engine {
     public static int Height { get; } = 180;
     public static int ViewWidth { get; } = 1920;
     public static int ViewHeight { get; } = 1080;
-    public static float DeltaTime { get; private set; }
+    public static float DeltaTime { get; set; }
     public static float RawDeltaTime { get; private set; }
     public static float TimeRate = 1f;
     public static float TimeRateB = 1f;
     public static float FreezeTimer;
     public static ulong FrameCounter { get; private set; }
+    /// <summary>The matrix from the 1920x1080 view to the screen: the host's screen is the view.</summary>
+    public static Matrix ScreenMatrix = Matrix.Identity;
+    public static Viewport Viewport = new(0, 0, ViewWidth, ViewHeight);
+    /// <summary>A headless window: it keeps its title; it has no handle.</summary>
+    public GameWindow Window { get; } = new HeadlessWindow();
+    /// <summary>No GPU: always null.</summary>
+    public GraphicsDevice GraphicsDevice => null;
+    /// <summary>Whether the game window has the focus: a headless host has no window, so never.</summary>
+    public bool IsActive => false;
     public static Color ClearColor = Color.Black;
     public static Pooler Pooler { get; } = new();
     public static Commands Commands { get; } = new();
@@ -58,6 +67,20 @@ public class Engine {
         GC.Collect();
         TimeRate = 1f;
     }
+}
+
+/// <summary>The window of a host without a screen.</summary>
+public class HeadlessWindow : GameWindow {
+    public override bool AllowUserResizing { get; set; }
+    public override Point Position { get; set; }
+    public override Rectangle ClientBounds => new(0, 0, Engine.ViewWidth, Engine.ViewHeight);
+    public override DisplayOrientation CurrentOrientation => DisplayOrientation.LandscapeLeft;
+    public override IntPtr Handle => IntPtr.Zero;
+    public override string ScreenDeviceName => "headless";
+    public override void BeginScreenDeviceChange(bool willBeFullScreen) { }
+    public override void EndScreenDeviceChange(string screenDeviceName, int clientWidth, int clientHeight) { }
+    protected override void SetSupportedOrientations(DisplayOrientation orientations) { }
+    protected override void SetTitle(string title) { }
 }
 
 /// <summary>Keeps reusable entities of pooled types.</summary>

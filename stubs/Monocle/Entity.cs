@@ -214,6 +214,7 @@ public class ComponentList : IEnumerable<Component> {
     }
 
     public T Get<T>() where T : Component => components.OfType<T>().FirstOrDefault();
+    public bool Contains(Component component) => components.Contains(component);
     public IEnumerable<T> GetAll<T>() where T : Component => components.OfType<T>().ToList();
     public Component[] ToArray() => components.ToArray();
     public IEnumerator<Component> GetEnumerator() => components.GetEnumerator();

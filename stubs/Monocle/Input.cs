@@ -1,5 +1,6 @@
 // Stand-in for Monocle's MInput and virtual inputs: the host holds keys and sets the stick; buttons read them.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -12,6 +13,11 @@ public static class MInput {
     /// <summary>The left stick (or arrows) the host sets: x and y in -1..1.</summary>
     public static Vector2 Stick;
     public static bool Disabled;
+    /// <summary>Game pads: none is plugged into the host, so they read as idle.</summary>
+    public static GamePadData[] GamePads { get; } = Enumerable.Range(0, 4).Select(i => new GamePadData(i)).ToArray();
+    public static MouseData Mouse { get; } = new();
+    public static bool ControllerHasFocus => false;
+    public static bool IsControllerFocused => false;
     internal static readonly List<VirtualInput> VirtualInputs = new();
 
     public static void Update() {
@@ -46,6 +52,55 @@ public static class MInput {
     }
 }
 
+/// <summary>A game pad that is not plugged in: no button is down, sticks and triggers rest at zero.</summary>
+public class GamePadData {
+    public int PlayerIndex;
+    public bool Attached => false;
+    public GamePadData(int playerIndex) => PlayerIndex = playerIndex;
+    public bool Check(Buttons button) => false;
+    public bool Pressed(Buttons button) => false;
+    public bool Released(Buttons button) => false;
+    public Vector2 GetLeftStick() => Vector2.Zero;
+    public Vector2 GetRightStick() => Vector2.Zero;
+    public float LeftStickHorizontal(float deadzone) => 0f;
+    public float LeftStickVertical(float deadzone) => 0f;
+    public float RightStickHorizontal(float deadzone) => 0f;
+    public float RightStickVertical(float deadzone) => 0f;
+    public bool LeftTriggerCheck(float threshold) => false;
+    public bool RightTriggerCheck(float threshold) => false;
+}
+
+/// <summary>The host has no mouse: no button is down.</summary>
+public class MouseData {
+    public Vector2 Position;
+    public bool CheckLeftButton => false;
+    public bool CheckRightButton => false;
+    public bool PressedLeftButton => false;
+    public bool PressedRightButton => false;
+}
+
+/// <summary>The keys and game pad buttons bound to one action.</summary>
+public class Binding : IEnumerable {
+    public List<Keys> Keyboard = new();
+    public List<Buttons> Controller = new();
+
+    public bool Add(params Keys[] keys) {
+        bool added = false;
+        foreach (Keys key in keys)
+            if (!Keyboard.Contains(key)) { Keyboard.Add(key); added = true; }
+        return added;
+    }
+
+    public bool Add(params Buttons[] buttons) {
+        bool added = false;
+        foreach (Buttons button in buttons)
+            if (!Controller.Contains(button)) { Controller.Add(button); added = true; }
+        return added;
+    }
+
+    public IEnumerator GetEnumerator() => Keyboard.Cast<object>().Concat(Controller.Cast<object>()).GetEnumerator();
+}
+
 public abstract class VirtualInput {
     protected VirtualInput() => MInput.VirtualInputs.Add(this);
     public void Deregister() => MInput.VirtualInputs.Remove(this);
@@ -62,6 +117,8 @@ public class VirtualButton : VirtualInput {
 
     public VirtualButton(float bufferTime = 0f) => BufferTime = bufferTime;
     public VirtualButton(float bufferTime, params Keys[] keys) : this(bufferTime) => Keys.AddRange(keys);
+    /// <summary>A button read from a binding's keys (the list is shared, so later changes to the binding count).</summary>
+    public VirtualButton(Binding binding, int gamepadIndex, float bufferTime, float triggerThreshold) : this(bufferTime) => Keys = binding.Keyboard;
 
     public override void Update() {
         consumed = false;
@@ -100,6 +157,21 @@ public class VirtualJoystick : VirtualInput {
         Value = Normalized ? v.SafeNormalize() : v;
     }
 
+    /// <summary>One direction of the stick: checked past a threshold, pressed on the frame it gets there.</summary>
+    public class Direction {
+        private readonly VirtualJoystick stick;
+        private readonly Vector2 dir;
+        internal Direction(VirtualJoystick stick, Vector2 dir) { this.stick = stick; this.dir = dir; }
+        public bool Check(int gamepadIndex, float threshold) => Vector2.Dot(stick.Value, dir) >= threshold;
+        public bool Pressed(int gamepadIndex, float threshold) =>
+            Vector2.Dot(stick.Value, dir) >= threshold && Vector2.Dot(stick.PreviousValue, dir) < threshold;
+    }
+
+    public Direction Left => new(this, -Vector2.UnitX);
+    public Direction Right => new(this, Vector2.UnitX);
+    public Direction Up => new(this, -Vector2.UnitY);
+    public Direction Down => new(this, Vector2.UnitY);
+
     public static implicit operator Vector2(VirtualJoystick joystick) => joystick.Value;
 }
 
@@ -118,5 +190,5 @@ public class VirtualIntegerAxis : VirtualInput {
         Value = Math.Sign(Math.Abs(v) < 0.3f ? 0f : v) * (Inverted ? -1 : 1);
     }
 
-    public static implicit operator float(VirtualIntegerAxis axis) => axis.Value;
+    public static implicit operator int(VirtualIntegerAxis axis) => axis.Value;
 }

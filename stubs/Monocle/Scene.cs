@@ -70,6 +70,9 @@ public class Scene : IEnumerable<Entity> {
     public void Add(params Entity[] entities) { foreach (Entity e in entities) Entities.Add(e); }
     public void Remove(Entity entity) => Entities.Remove(entity);
     public void Remove(IEnumerable<Entity> entities) { foreach (Entity e in entities.ToList()) Entities.Remove(e); }
+    public void Remove(params Entity[] entities) { foreach (Entity e in entities) Entities.Remove(e); }
+    /// <summary>Gives the entity its depth as its order among the scene's entities.</summary>
+    public void SetActualDepth(Entity entity) => entity.actualDepth = entity.Depth;
 
     public List<Entity> this[BitTag tag] => Entities.Where(e => e.TagCheck(tag)).ToList();
     public List<Entity> GetEntitiesByTagMask(int mask) => Entities.Where(e => (e.Tag & mask) != 0).ToList();
@@ -179,6 +182,12 @@ public class EntityList : IEnumerable<Entity> {
     }
 
     public void Render() { }
+    public void RenderOnly(int matchTags) { }
+    public void RenderExcept(int excludeTags) { }
+    public void DebugRender(Camera camera) { }
+
+    /// <summary>Orders entities back to front: the greater depth first.</summary>
+    public static int CompareDepth(Entity a, Entity b) => Math.Sign(b.actualDepth - a.actualDepth);
 
     public T FindFirst<T>() where T : Entity => entities.OfType<T>().FirstOrDefault();
     public List<T> FindAll<T>() where T : Entity => entities.OfType<T>().ToList();

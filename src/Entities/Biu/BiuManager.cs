@@ -1,6 +1,7 @@
 using Celeste;
 using Celeste.Mod.Entities;
 using Celeste.Mod.Helpers;
+using Celeste.Mod.SantasGifts25.Utils;
 using FrostHelper;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -666,7 +667,6 @@ public class BiuManager : Entity
         IL.Celeste.Level.Render += Level_Render;
         On.Celeste.CrystalStaticSpinner.OnPlayer += CrystalStaticSpinner_OnPlayer;
         On.Celeste.Spikes.OnCollide += Spikes_OnCollide;
-        Everest.Events.LevelLoader.OnLoadingThread += PassiveScarer.LevelLoader_OnLoadingThread;
     }
 
     private static void Spikes_OnCollide(On.Celeste.Spikes.orig_OnCollide orig, Spikes self, Player player)
@@ -708,7 +708,6 @@ public class BiuManager : Entity
 
     public static void RenderBiu(Level level)
     {
-        if (level.Tracker.GetEntity<WaltCall>() is { } wc) wc.DrawWalt();
         foreach (BiuManager manager in level.Tracker.GetEntities<BiuManager>())
         {
             if (manager.OpenPercent > 0f)
@@ -723,7 +722,6 @@ public class BiuManager : Entity
         IL.Celeste.Level.Render -= Level_Render;
         On.Celeste.CrystalStaticSpinner.OnPlayer -= CrystalStaticSpinner_OnPlayer;
         On.Celeste.Spikes.OnCollide -= Spikes_OnCollide;
-        Everest.Events.LevelLoader.OnLoadingThread -= PassiveScarer.LevelLoader_OnLoadingThread;
     }
     #endregion
     

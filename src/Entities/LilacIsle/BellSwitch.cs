@@ -127,7 +127,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle {
                 (Scene as Level).Particles.Emit(TouchSwitch.P_FireWhite, Position + Calc.AngleToVector(angle, 6f), angle);
             }
 
-            var sound = Celeste.Audio.Play("event:/game/03_resort/deskbell_again", this.Position);
+            var sound = Audio.Play("event:/game/03_resort/deskbell_again", this.Position);
             sound.setPitch(pitch_shift);
             sound.setVolume(1.5f);
 

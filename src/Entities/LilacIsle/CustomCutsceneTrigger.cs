@@ -66,7 +66,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle {
             this.RemoveSelf();
         }
 
-        public static IEnumerator ZoomToFrame(Level level, string easykey, float duration) {
+        public static IEnumerator ZoomToFrame(Level level, string easykey, float duration = 1f) {
             return ExcamImports.Level_ZoomToCameraReferenceFrame(level, ExcamImports.Get_CameraReferenceFrame(level, easykey), duration);
         }
     }

@@ -1,5 +1,4 @@
 using Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent;
-using IL.Mono.Cecil;
 using Microsoft.Xna.Framework;
 using Monocle;
 using MonoMod.Utils;

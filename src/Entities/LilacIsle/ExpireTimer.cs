@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Celeste.Mod.SantasGifts25.Entities.TimeAttack;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Monocle;

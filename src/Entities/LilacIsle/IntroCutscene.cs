@@ -1,14 +1,11 @@
 using Celeste.Mod.SantasGifts25.ModImports;
 using Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent;
-using Celeste.Mod.SantasGifts25.SSC25Helpers.DBH;
 using FMOD.Studio;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Monocle;
 using System;
 using System.Collections;
-using static Celeste.Mod.SantasGifts25.Entities.EASTE.PickupBox;
-using Leaf = Celeste.Mod.SantasGifts25.Leaf;
 
 namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle
 {
@@ -302,7 +299,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle
             }
             // The freeze runs in real time; the slowdown after it lasts 0.2 scaled seconds, so
             // about one real second at 0.2 rate.
-            Celeste.Celeste.Freeze(1f);
+            Celeste.Freeze(1f);
             yield return null;
 
             Engine.TimeRate = 0.2f;

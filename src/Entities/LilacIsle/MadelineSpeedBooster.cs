@@ -1,8 +1,6 @@
 using Celeste.Mod.Backdrops;
 using Celeste.Mod.MaxHelpingHand.Entities;
-using Celeste.Mod.MaxHelpingHand.Extensions;
 using Celeste.Mod.SantasGifts25.Entities.LilacIsle;
-using Celeste.Pico8;
 using Microsoft.Xna.Framework;
 using Monocle;
 using MonoMod;

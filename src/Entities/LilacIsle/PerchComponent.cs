@@ -76,7 +76,7 @@ public class PerchComponent() : Component(true, false) {
         }
         // Flooring the first node keeps the hair root pixel-aligned with the sprite before the
         // outline pass reads it.
-        h.Nodes[0] = h.Nodes[0].Floor();
+        h.Nodes[0] = Calc.Floor(h.Nodes[0]);
         if (color.A > 0) {
             for (int j = 0; j < sprite.HairCount; j++) {
                 // Texture index 1 is used for every segment, unlike the per-segment lookup of the

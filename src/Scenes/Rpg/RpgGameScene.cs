@@ -3,7 +3,6 @@ using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Renderers;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.UI;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.UI.Menus;
 using FMOD.Studio;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -423,12 +422,12 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg
             {
                 foreach (EnemySpawn spawner in waveSpawns)
                 {
-                    // Only the first spawner of the wave plays its sound, so a wave with many
-                    // spawners makes one sound.
+                    // Only the first spawner of the wave rolls whether the following wave is
+                    // skipped, so a wave with many spawners rolls once.
                     if (spawner == waveSpawns.First())
-                        spawner.SpawnWave(playSound: true);
+                        spawner.SpawnWave(firstPoint: true);
                     else
-                        spawner.SpawnWave(playSound: false);
+                        spawner.SpawnWave(firstPoint: false);
                 }
             }
         }
@@ -657,7 +656,7 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg
                             // room's origin.
                             if (Player == null)
                             {
-                                Add(Player = new RpgPlayer(center + new Vector2(entity.X, entity.Y)));
+                                Add(Player = new RpgPlayer(center + new Vector2(entity.X, entity.Y), true));
                                 ItemSpawn silverBerry = new ItemSpawn(center + new Vector2(256, 64), new Entities.PlayerInventory.PassiveItems.SilverBerryItem(Player));
                                 Add(silverBerry);
                             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Monocle;
-using Celeste.Mod.SantasGifts25.LilacIsle;
 
 namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent;
 

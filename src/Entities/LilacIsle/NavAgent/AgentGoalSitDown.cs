@@ -23,7 +23,7 @@ public class AgentGoalSitDown : AgentGoal
         alex.Collidable = false;
         alex.Hold.Active = false;
         yield return 0.3f;
-        alex.StateMachine.State = Player.StateNormal;
+        alex.StateMachine.State = NavAgent.StNormal;
         // Stops within 2 units of X and then snaps to it exactly.
         while (alex.X < X - 2)
         {

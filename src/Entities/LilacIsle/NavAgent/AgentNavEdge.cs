@@ -49,7 +49,7 @@ public class AgentNavEdgeFall : AgentNavEdge
 
     public override IEnumerator TraverseThrough(NavAgent alex)
     {
-        alex.StateMachine.State = Player.StateNormal;
+        alex.StateMachine.State = NavAgent.StNormal;
         // Grab is held only when landing on a wall node, so the agent clings on arrival.
         alex.vInput.GrabCheck = To is AgentNavNodeWall;
         while (!To.Within(alex))

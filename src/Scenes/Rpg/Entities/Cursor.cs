@@ -1,6 +1,5 @@
 using System.Collections;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.UI;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.Util;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Monocle;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.Util;
 using Microsoft.Xna.Framework;
 using Monocle;
 

@@ -1,7 +1,6 @@
 using Monocle;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.Data;
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities;
 

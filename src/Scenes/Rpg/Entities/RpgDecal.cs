@@ -21,7 +21,7 @@ public class RpgDecal : RoguelikeEntity
     // Maximum distance for depth scaling
     private const float MaxDistance = 48f;
 
-    public RpgDecal(Vector2 position, string spritePath, int depth, float positionOffset)
+    public RpgDecal(Vector2 position, string spritePath, int depth, float positionOffset = 0f)
         : base(position)
     {
         DepthRange = depth;

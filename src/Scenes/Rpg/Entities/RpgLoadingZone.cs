@@ -1,6 +1,5 @@
 using Monocle;
 using Microsoft.Xna.Framework;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.Data;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Components;
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.Rooms;
 using Monocle;
 using Microsoft.Xna.Framework;
 

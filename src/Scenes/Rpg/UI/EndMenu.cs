@@ -194,7 +194,7 @@ public class EndMenu : RoguelikeEntity
             if (BottomSelected) bottomWiggler.Start();
             if (Winner)
             {
-                ((RpgLevel)Scene).Win();
+                ((RpgGameScene)Scene).Win();
                 return;
             }
 
@@ -206,18 +206,18 @@ public class EndMenu : RoguelikeEntity
                 {
                     Audio.BusStopAll("bus:/gameplay_sfx");
                     Audio.PauseGameplaySfx = false;
-                    Audio.ReleaseSnapshot(((RpgLevel)Scene).Snapshot);
-                    ((RpgLevel)Scene).Snapshot = null;
+                    Audio.ReleaseSnapshot(((RpgGameScene)Scene).Snapshot);
+                    ((RpgGameScene)Scene).Snapshot = null;
                     // With no ReturnTo the wipe still plays but no scene change happens.
-                    if (((RpgLevel)Scene).ReturnTo != null)
+                    if (((RpgGameScene)Scene).ReturnTo != null)
                     {
-                        ((RpgLevel)Scene).ReturnTo.Session.SetFlag("playmap", false);
+                        ((RpgGameScene)Scene).ReturnTo.Session.SetFlag("playmap", false);
                         RpgBuffers.Unload();
-                        ((RpgLevel)Scene).ReturnTo.Session.Audio.Apply();
-                        new FadeWipe(((RpgLevel)Scene).ReturnTo, true);
+                        ((RpgGameScene)Scene).ReturnTo.Session.Audio.Apply();
+                        new FadeWipe(((RpgGameScene)Scene).ReturnTo, true);
                         // LevelLoader reloads from the returned session, so the flag changed above
                         // takes effect on that load.
-                        Engine.Scene = new LevelLoader(((RpgLevel)Scene).ReturnTo.Session);
+                        Engine.Scene = new LevelLoader(((RpgGameScene)Scene).ReturnTo.Session);
                     }
                 });
             }
@@ -228,14 +228,14 @@ public class EndMenu : RoguelikeEntity
                 {
                     Audio.BusStopAll("bus:/gameplay_sfx");
                     Audio.PauseGameplaySfx = false;
-                    Audio.ReleaseSnapshot(((RpgLevel)Scene).Snapshot);
-                    ((RpgLevel)Scene).Snapshot = null;
-                    if (((RpgLevel)Scene).ReturnTo != null)
+                    Audio.ReleaseSnapshot(((RpgGameScene)Scene).Snapshot);
+                    ((RpgGameScene)Scene).Snapshot = null;
+                    if (((RpgGameScene)Scene).ReturnTo != null)
                     {
-                        ((RpgLevel)Scene).ReturnTo.Session.SetFlag("quitout");
-                        ((RpgLevel)Scene).ReturnTo.Session.Audio.Apply();
-                        new FadeWipe(((RpgLevel)Scene).ReturnTo, true);
-                        Engine.Scene = new LevelLoader(((RpgLevel)Scene).ReturnTo.Session);
+                        ((RpgGameScene)Scene).ReturnTo.Session.SetFlag("quitout");
+                        ((RpgGameScene)Scene).ReturnTo.Session.Audio.Apply();
+                        new FadeWipe(((RpgGameScene)Scene).ReturnTo, true);
+                        Engine.Scene = new LevelLoader(((RpgGameScene)Scene).ReturnTo.Session);
                     }
                 });
             }

@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Monocle;
-using static Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.PlayerInventory;
+using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.PlayerInventory;
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.UI;
 
@@ -115,29 +115,29 @@ public class ObservatoryMenu : RoguelikeEntity
         switch (type)
         {
             case "bunnerfly":
-                return new PlayerInventory.Constellations.BunnyConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.BunnyConstellation(Player);
             case "mage":
-                return new PlayerInventory.Constellations.MageConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.MageConstellation(Player);
             case "dagger":
-                return new PlayerInventory.Constellations.DaggerConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.DaggerConstellation(Player);
             case "unfunny":
-                return new PlayerInventory.Constellations.UnfunnyConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.UnfunnyConstellation(Player);
             case "bullet":
-                return new PlayerInventory.Constellations.BulletConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.BulletConstellation(Player);
             case "butterfly":
-                return new PlayerInventory.Constellations.ButterflyConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.ButterflyConstellation(Player);
             case "flower":
-                return new PlayerInventory.Constellations.FlowerConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.FlowerConstellation(Player);
             case "goop":
-                return new PlayerInventory.Constellations.GoopConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.GoopConstellation(Player);
             case "hummingbird":
-                return new PlayerInventory.Constellations.HummingbirdConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.HummingbirdConstellation(Player);
             case "instability":
-                return new PlayerInventory.Constellations.InstabilityConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.InstabilityConstellation(Player);
             case "serenity":
-                return new PlayerInventory.Constellations.SerenityConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.SerenityConstellation(Player);
             case "trickster":
-                return new PlayerInventory.Constellations.TricksterConstellation(Player);
+                return new Entities.PlayerInventory.Constellations.TricksterConstellation(Player);
             default:
                 return null;
         }

@@ -20,8 +20,8 @@ public class PassiveSwapMenu : RoguelikeEntity
     private readonly Color BackgroundColor = Calc.HexToColor("#12173D");
 
     private readonly ItemSpawn Spawn;
-    private readonly PlayerInventory.PassiveItem NewItem;
-    private readonly PlayerInventory.PassiveItem[] InventoryItems;
+    private readonly Entities.PlayerInventory.PassiveItem NewItem;
+    private readonly Entities.PlayerInventory.PassiveItem[] InventoryItems;
 
     private float colorTimer;
     
@@ -33,8 +33,8 @@ public class PassiveSwapMenu : RoguelikeEntity
 
     private VirtualButton FKey;
 
-    public PassiveSwapMenu(Vector2 position, ItemSpawn spawn, PlayerInventory.PassiveItem newItem,
-        PlayerInventory.PassiveItem[] inventoryItems, int itemCount, int? startSelected) : base(position)
+    public PassiveSwapMenu(Vector2 position, ItemSpawn spawn, Entities.PlayerInventory.PassiveItem newItem,
+        Entities.PlayerInventory.PassiveItem[] inventoryItems, int itemCount, int? startSelected) : base(position)
     {
         Tag |= Tags.HUD;
         Spawn = spawn;

@@ -177,7 +177,7 @@ public class PlayerHud : RoguelikeEntity
 
    private void DrawItems()
    {
-        PlayerInventory.PassiveItem[] passiveItems = Player.PassiveItems;
+        Entities.PlayerInventory.PassiveItem[] passiveItems = Player.PassiveItems;
         for (int i = 0; i < passiveItems.Length; i++)
         {
             // Items line up flush against the right edge of the 320-wide space, 17 pixels apart:

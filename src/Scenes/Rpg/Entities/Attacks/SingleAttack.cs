@@ -2,7 +2,6 @@ using System.Collections;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Projectiles;
 using Microsoft.Xna.Framework;
 using Monocle;
-using static Celeste.Mod.SantasGifts25.Scenes.Rpg.Utils;
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Attacks;
 

@@ -13,9 +13,10 @@ public class ChaseMovement : BasicMovement
     private bool wasInRange;
     private bool ConstantChase;
 
-    public ChaseMovement(float speed, float range, float moveDuration = 3f, bool constantChase = false) : base(moveDuration, speed)
+    public ChaseMovement(float speed, float range, float moveDuration = 3f, bool constantChase = false, float leeway = 8f) : base(moveDuration, speed)
     {
         Range = range;
+        Leniency = leeway;
         CooldownLength = 0f;
         ConstantChase = constantChase;
 

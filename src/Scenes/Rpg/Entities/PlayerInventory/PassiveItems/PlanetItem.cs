@@ -73,7 +73,7 @@ public class PlanetItem(RpgPlayer player) : PassiveItem("The Balls", "the balls"
         int damage = (int)(Player.PlayerStats.BaseDamage * Player.PlayerStats.DamageMultiplier) * 2;
         // The long disappear timer keeps the orbs alive through the room.
         var rotatingProjectile = 
-            new RotateProjectile(position, center, 3, damage, useGreen: true, GetSprite, GetParticles, Calc.HexToColor("d83843"), disappearTimer: 50000f);
+            new RotateProjectile(position, center, 3, damage, fromPlayer: true, GetSprite, GetParticles, Calc.HexToColor("d83843"), lifetime: 50000f);
         
         Player.Scene.Add(rotatingProjectile);
 

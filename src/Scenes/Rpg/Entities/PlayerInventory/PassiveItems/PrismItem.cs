@@ -31,8 +31,8 @@ public class PrismItem(RpgPlayer player) : PassiveItem("Awesome Prism", "there's
             var left = RotateVector(direction, 90f);
             var right = RotateVector(direction, -90f);
             
-            Player.TryAttack(left, false, GetSprite, damageColor: "ff965f");
-            Player.TryAttack(right, false, GetSprite, damageColor: "ff965f");
+            Player.TryAttack(left, false, GetSprite, getColor: "ff965f");
+            Player.TryAttack(right, false, GetSprite, getColor: "ff965f");
         }
         
     }

@@ -45,6 +45,6 @@ public class SobItem(RpgPlayer player) : PassiveItem(":SSC2025/fluffwing/sob:", 
         var spanDirection = direction + span;
         spanDirection.Normalize();
         
-        Player.TryAttack(spanDirection, false, GetSprite, damageColor: "5ab9e5", useLinearMovement: true);
+        Player.TryAttack(spanDirection, false, GetSprite, getColor: "5ab9e5", trueDirection: true);
     }
 }

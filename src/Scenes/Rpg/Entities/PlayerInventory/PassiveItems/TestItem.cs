@@ -26,6 +26,6 @@ public class TestItem(RpgPlayer player) : PassiveItem("Luxor's Gift", "you'd sur
     public override void OnWeaponFire(Vector2 direction)
     {
         base.OnWeaponFire(direction); 
-        Player.TryAttack(direction, false, GetProjectileSprite, damageColor: "ff6866", inverted: true);
+        Player.TryAttack(direction, false, GetProjectileSprite, getColor: "ff6866", oppositeDirection: true);
     }
 }

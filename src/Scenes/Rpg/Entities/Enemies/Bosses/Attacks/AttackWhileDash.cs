@@ -3,7 +3,6 @@ using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Attacks;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Projectiles;
 using Microsoft.Xna.Framework;
 using Monocle;
-using static Celeste.Mod.SantasGifts25.Scenes.Rpg.Utils;
 using Math = System.Math;
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks;

@@ -9,7 +9,6 @@ using Monocle;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Attacks;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Projectiles;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Utils;
 
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks{

@@ -1,5 +1,4 @@
 using System.Collections;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Movements.Basic;
 using Monocle;
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks;

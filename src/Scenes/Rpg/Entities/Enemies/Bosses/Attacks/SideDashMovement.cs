@@ -7,7 +7,6 @@ using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Attacks;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Projectiles;
-using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Utils;
 
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks {
@@ -135,9 +134,9 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks {
                 }
             }
 
-            // Movement pauses while the enemy is in any state other than Default, such as being
-            // hit.
-            if (!Moving || Enemy.State != AttackState.Default)
+            // Movement pauses while the enemy is in any state other than Attacking, such as
+            // spawning.
+            if (!Moving || Enemy.State != Enemies.Enemy.EnemyState.Attacking)
             {
                 return;
             }

@@ -5,7 +5,6 @@ using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Movements;
 using Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Projectiles;
 using Microsoft.Xna.Framework;
 using Monocle;
-using static Celeste.Mod.SantasGifts25.Scenes.Rpg.Utils;
 
 namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks;
 
