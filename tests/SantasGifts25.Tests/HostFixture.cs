@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using SantasGifts25.Example;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -15,6 +17,8 @@ public static class TestHost {
     public static Host Get() {
         lock (gate) {
             if (host == null) {
+                Directory.SetCurrentDirectory(typeof(TestHost).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>()
+                    .First(a => a.Key == "ModuleRoot").Value);
                 host = new Host(Log);
                 host.LoadModule();
             }
