@@ -66,6 +66,7 @@ public class Host {
                 Bounds = new Rectangle(Int(lx, "x"), Int(lx, "y"), Int(lx, "width", 320), Int(lx, "height", 184)),
                 Solids = lx.Element("solids")?.Value ?? "",
                 Bg = lx.Element("bg")?.Value ?? "",
+                Music = Attr(lx, "music", ""),
             };
             foreach (XElement ex in lx.Elements().Where(e => e.Name == "entity" || e.Name == "trigger")) {
                 var data = new EntityData {
@@ -96,7 +97,7 @@ public class Host {
     private static int Int(XElement e, string name, int def = 0) =>
         int.TryParse(e.Attribute(name)?.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : def;
 
-    /// <summary>Starts a new session on the map in the given room (the first by default).</summary>
+    /// <summary>Leaves the current level (save and quit), then starts a new session on the map in the given room (the first by default).</summary>
     public void Load(string path, string room = null) {
         MapData map = ReadMap(path);
         var session = new Session(map);
@@ -105,6 +106,7 @@ public class Host {
             Out.WriteLine($"No room {room ?? "at all"} in {path}");
             return;
         }
+        Level?.Exit(LevelExit.Mode.SaveAndQuit);
         Module?.CreateSession();
         Engine.Scene = new Level(session);
         Engine.SwitchScene();
@@ -124,13 +126,13 @@ public class Host {
         return Enum.TryParse(name, true, out Keys key) ? new List<Keys> { key } : null;
     }
 
-    /// <summary>Holds a button for the given frames while the scene runs, then lets go.</summary>
+    /// <summary>Holds a button, or several joined by '+', for the given frames while the scene runs, then lets go.</summary>
     public bool Press(string name, int frames = 1) {
-        List<Keys> keys = KeysOf(name);
-        if (keys == null || keys.Count == 0) return false;
-        MInput.Keyboard.Hold(keys[0], true);
+        List<List<Keys>> keys = name.Split('+').Select(KeysOf).ToList();
+        if (keys.Any(k => k == null || k.Count == 0)) return false;
+        foreach (List<Keys> k in keys) MInput.Keyboard.Hold(k[0], true);
         Run(frames);
-        MInput.Keyboard.Hold(keys[0], false);
+        foreach (List<Keys> k in keys) MInput.Keyboard.Hold(k[0], false);
         return true;
     }
 

@@ -36,7 +36,7 @@ public class ATK_Fire_Ball : TriggerBoss.Attack {
         while (t1>0) {
             // A hit within the window freezes the game for 0.1 s, bursts particles, costs the boss
             // one health and cancels the volley.
-            if (Hurtbox != null && Hurtbox.CollideCheck<SP_Activate.ActivatorCollider>()) {
+            if (Hurtbox.Scene != null && Hurtbox.CollideCheck<SP_Activate.ActivatorCollider>()) {
                 Engine.FreezeTimer = .1f;
                 Audio.Play("event:/game/06_reflection/fall_spike_smash");
                 Audio.Play("event:/game/06_reflection/fall_spike_smash");

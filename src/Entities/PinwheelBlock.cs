@@ -214,6 +214,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
         /// speed.
         /// </summary>
         private static readonly Ease.Easer HybridEase = t => (Ease.Linear(t) + Ease.CubeIn(t)) * 0.5f;
+        private static readonly Ease.Easer QuartIn = t => t * t * t * t;
 
         private float GetEasedInterp(float lerp, float min, float max)
         {
@@ -227,9 +228,9 @@ namespace Celeste.Mod.SantasGifts25.Entities
                 "cubicout" => Ease.CubeOut,
                 "cubicinout" => Ease.CubeInOut,
 
-                "quartin" => Ease.QuadIn,
-                "quartout" => Ease.QuadOut,
-                "quartinout" => Ease.QuadInOut,
+                "quartin" => QuartIn,
+                "quartout" => Ease.Invert(QuartIn),
+                "quartinout" => Ease.Follow(QuartIn, Ease.Invert(QuartIn)),
 
                 "quintin" => Ease.QuintIn,
                 "quintout" => Ease.QuintOut,

@@ -92,9 +92,8 @@ namespace Celeste.Mod.SantasGifts25.Entities
             Color = GetColor(data.Attr("color", "Default"));
             OutlineAlpha = data.Float("outlineAlpha", OUTSIDE_ALPHA);
             FillAlpha = data.Float("fillAlpha", INSIDE_ALPHA);
-            // "*" selects only triggers whose exact type is Trigger, since the Awake match is by
-            // exact type; a listed ID adds only the first type registered for it, and unknown IDs
-            // are skipped.
+            // "*" selects every trigger; a listed ID adds only the first type registered for it
+            // (matched by exact type in Awake), and unknown IDs are skipped.
             string[] types = data.Attr("types", "*").Split(',');
             Types = new();
             if (!types.Contains("*"))
@@ -127,7 +126,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
             base.Awake(scene);
             foreach (Trigger trigger in scene.Entities.FindAll<Trigger>())
             {
-                if (Types.Contains(trigger.GetType()))
+                if (Types.Contains(trigger.GetType()) || Types.Contains(typeof(Trigger)))
                 {
                     Triggers.Add(trigger);
                     foreach (Vector2 offset in trigger.SourceData.NodesOffset(Offset))

@@ -56,10 +56,10 @@ public class StylegroundOnPauseController : Entity {
                 {
                     sg.Update(Scene);
                 }
-                // Cleared inside the loop, so with two or more backdrops only the first gets the
-                // extra updates.
-                wasPaused = false;
             }
         }
+        // Cleared after the loop, so every tagged backdrop gets the extra updates.
+        if (!Scene.Paused)
+            wasPaused = false;
     }
 }

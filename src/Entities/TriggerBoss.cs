@@ -233,8 +233,8 @@ public abstract class TriggerBoss : Actor
         // Handle death
         if (Defeated != null || health <= 0 && Components.Get<Coroutine>() == null)
         {
-            // Added after the strip, so the defeat coroutine is not removed itself.
-            Add(Defeated = new(DefeatRoutine()));
+            // Added once, after the strip, so the defeat coroutine is not removed itself.
+            if (Defeated == null) Add(Defeated = new(DefeatRoutine()));
             return;
         }
         else if (health <= 0)

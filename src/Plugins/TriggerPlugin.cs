@@ -40,9 +40,9 @@ public abstract class ActivatorPlugin<T> : ActivatorPlugin where T : FakeActivat
     public Dictionary<string, object> Defaults { get; set; }
 
     /// <summary>
-    /// First() throws if T has no registered SID.
+    /// Activators carry no registered SID, so T's type name stands in.
     /// </summary>
-    public override string Name => EntityRegistry.GetKnownSidsFromType(typeof(T)).First();
+    public override string Name => EntityRegistry.GetKnownSidsFromType(typeof(T)).FirstOrDefault() ?? typeof(T).Name;
 
     public ActivatorPlugin()
     {
@@ -72,7 +72,7 @@ public abstract class TriggerPlugin<T> : TriggerPlugin where T : Trigger
 
     private static SantasGifts25ModuleSession Session => SantasGifts25Module.Session;
     private static SpellData SpellData => SantasGifts25Module.SpellData;
-    private static Level level = SpellData.CurrSpellUI.SceneAs<Level>();
+    private static Level level => SpellData.CurrSpellUI.SceneAs<Level>();
 
     /// <summary>
     /// Every trigger plugin starts with an 80 by 80 size. Subclasses add their own keys after this

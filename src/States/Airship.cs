@@ -137,9 +137,9 @@ namespace Celeste.Mod.SantasGifts25.States
 
             player.Speed = Vector2.Zero;
 
-            player.Add(stats = new AirStats());
-            // Rates come from the defaults: 350 / 0.35 gives 1000 units per second squared,
-            // reaching top speed in 0.35 s.
+            player.Add(stats = new AirStats { topSpeed = topSpeed, accelTime = accelTime, decelTime = decelTime, sprite = sprite });
+            // Rates come from the settings the AirshipTrigger wrote: its default 250 / 0.2 gives
+            // 1250 units per second squared, reaching top speed in 0.2 s.
             stats.decel = stats.topSpeed / stats.decelTime;
             stats.accel = stats.topSpeed / stats.accelTime;
 

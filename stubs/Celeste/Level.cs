@@ -60,9 +60,16 @@ public class Level : Scene {
         Add(Particles = new ParticleSystem(-8000, 500) { Tag = Tags.Global });
         Add(ParticlesFG = new ParticleSystem(-50000, 500) { Tag = Tags.Global });
         foreach (BinaryPacker.Element element in session.MapData.BackgroundsData)
-            if (Everest.Loader.CreateBackdrop(element) is Backdrop backdrop) Background.Backdrops.Add(backdrop);
+            if (Everest.Loader.CreateBackdrop(element) is Backdrop backdrop) Background.Backdrops.Add(Tagged(backdrop, element));
         foreach (BinaryPacker.Element element in session.MapData.ForegroundsData)
-            if (Everest.Loader.CreateBackdrop(element) is Backdrop backdrop) Foreground.Backdrops.Add(backdrop);
+            if (Everest.Loader.CreateBackdrop(element) is Backdrop backdrop) Foreground.Backdrops.Add(Tagged(backdrop, element));
+    }
+
+    /// <summary>A styleground's `tag` attribute (comma-separated) gives its Tags.</summary>
+    private static Backdrop Tagged(Backdrop backdrop, BinaryPacker.Element element) {
+        foreach (string tag in element.Attr("tag").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            backdrop.Tags.Add(tag);
+        return backdrop;
     }
 
     public bool CanPause => !Paused && !Transitioning && !PauseLock && RetryPlayerCorpse == null && !Completed;
@@ -95,18 +102,21 @@ public class Level : Scene {
 
         Vector2 spawn = Session.RespawnPoint ?? (data.Spawns.Count > 0 ? data.Spawns[0] : offset + new Vector2(16, data.Bounds.Height - 16));
         Session.RespawnPoint = spawn;
-        if (Tracker.GetEntity<Player>() == null && !Entities.ToAdd.OfType<Player>().Any())
-            Add(new Player(spawn, PlayerSpriteMode.Madeline) { IntroType = playerIntro });
-
+        // The room's entities are made before the player, so what they set up at load reaches the player.
+        var loaded = new List<Entity>();
         foreach (EntityData entity in data.Entities.Concat(data.Triggers)) {
             if (entity.Name == "player" || Session.DoNotLoad.Contains(new EntityID(data.Name, entity.ID))) continue;
             if (EntityRegistry.TryCreate(this, data, offset, entity, out Entity created)) {
-                if (created != null) Add(created);
+                if (created != null) loaded.Add(created);
             } else {
                 Logger.Log(LogLevel.Warn, "LoadLevel", $"Failed loading entity {entity.Name}. Room: {data.Name} Position: {entity.Position}");
             }
         }
+        if (Tracker.GetEntity<Player>() == null && !Entities.ToAdd.OfType<Player>().Any())
+            Add(new Player(spawn, PlayerSpriteMode.Madeline) { IntroType = playerIntro });
+        foreach (Entity created in loaded) Add(created);
         if (isFromLoader || playerIntro != Player.IntroTypes.Transition) new FadeWipe(this, true);
+        if (!string.IsNullOrEmpty(data.Music)) Audio.SetMusic(data.Music);
         Entities.UpdateLists();
         Camera.Position = CameraTarget(Tracker.GetEntity<Player>()?.Position ?? offset);
         Everest.Events.Level.LoadLevel(this, playerIntro, isFromLoader);

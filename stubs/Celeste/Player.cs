@@ -123,6 +123,7 @@ public class Player : Actor {
         StateMachine.SetCallbacks(StClimb, ClimbUpdate);
         StateMachine.SetCallbacks(StDash, DashUpdate, DashCoroutine, DashBegin);
         StateMachine.SetCallbacks(StDummy, DummyUpdate);
+        StateMachine.SetCallbacks(StReflectionFall, ReflectionFallUpdate);
         StateMachine.SetCallbacks(StCassetteFly, () => StCassetteFly, CassetteFlyCoroutine);
         StateMachine.SetCallbacks(StSummitLaunch, () => Speed.Y >= 0f ? StNormal : StSummitLaunch);
         Everest.Events.Player.RegisterStates(this);
@@ -191,6 +192,7 @@ public class Player : Actor {
         if (InControl && StateMachine.State == StNormal) UpdateCarry();
         MoveH(Speed.X * Engine.DeltaTime, onCollideH);
         MoveV(Speed.Y * Engine.DeltaTime, onCollideV);
+        if (Holding?.Entity == null) Holding = null; // a holdable taken off its entity is no longer carried
         if (Holding != null) Holding.Carry(Position + carryOffset + Vector2.UnitY * Sprite.CarryYOffset);
         UpdateSprite();
         if (level != null) level.Session.Dashes = Dashes;
@@ -208,6 +210,8 @@ public class Player : Actor {
         } else if (Holding != null && !Input.GrabCheck) {
             Throw();
         }
+        // What is carried touches the HoldableColliders it is carried through.
+        Holding?.CheckAgainstColliders();
     }
 
     private void UpdateTriggers() {
@@ -238,23 +242,27 @@ public class Player : Actor {
     }
 
     public void OnCollideH(CollisionData data) {
-        if (DashAttacking && data.Hit?.OnDashCollide != null) DashCollide(data.Hit.OnDashCollide(this, data.Direction));
-        Speed.X = 0f;
+        if (!DashAttacking || data.Hit?.OnDashCollide == null || DashCollide(data.Hit.OnDashCollide(this, data.Direction))) Speed.X = 0f;
     }
 
     public void OnCollideV(CollisionData data) {
-        if (DashAttacking && data.Hit?.OnDashCollide != null) DashCollide(data.Hit.OnDashCollide(this, data.Direction));
-        Speed.Y = 0f;
+        if (!DashAttacking || data.Hit?.OnDashCollide == null || DashCollide(data.Hit.OnDashCollide(this, data.Direction))) Speed.Y = 0f;
     }
 
-    private void DashCollide(DashCollisionResults result) {
+    /// <summary>Acts on a dash collision's result; true when it stops the player on that axis (a normal collision).
+    /// A rebound or a bounce sets its own speed; an ignored collision leaves the speed as the solid set it.</summary>
+    private bool DashCollide(DashCollisionResults result) {
         if (result == DashCollisionResults.Rebound) Rebound(-(int)Facing);
         else if (result == DashCollisionResults.Bounce) ReflectBounce(-DashDir);
+        return result == DashCollisionResults.NormalCollision;
     }
 
     private int NormalUpdate() {
         if (CanDash) return StartDash();
         if (Holding == null && Input.GrabCheck && Stamina > 0f && ClimbCheck((int)Facing)) return StClimb;
+        // Down on the ground ducks; letting go stands up again where there is room.
+        if (onGround && Input.MoveY.Value == 1) Ducking = true;
+        else if (Ducking && CanUnDuck) Ducking = false;
         float maxRun = Holding?.SlowRun == true ? 70f : MaxRun;
         Speed.X = Calc.Approach(Speed.X, moveX * maxRun, RunAccel * Engine.DeltaTime);
         if (!onGround) {
@@ -336,6 +344,14 @@ public class Player : Actor {
     public Vector2 CorrectDashPrecision(Vector2 dir) => dir == Vector2.Zero ? Vector2.UnitX * (int)Facing : dir.EightWayNormal();
     public bool DashCorrectCheck(Vector2 add) => CollideCheck<Solid>(Position + add);
     public void DashAssistInit() { }
+
+    /// <summary>A long fall out of control: straight down under gravity, back to normal on landing.</summary>
+    private int ReflectionFallUpdate() {
+        Speed.X = 0f;
+        if (onGround) return StNormal;
+        Speed.Y = Calc.Approach(Speed.Y, MaxFall, Gravity * Engine.DeltaTime);
+        return StReflectionFall;
+    }
 
     private int DummyUpdate() {
         if (DummyGravity && !onGround) Speed.Y = Calc.Approach(Speed.Y, MaxFall, Gravity * Engine.DeltaTime);
@@ -550,10 +566,11 @@ public class Player : Actor {
         Holding = null;
     }
 
-    /// <summary>A wall to grab beside the player on side dir.</summary>
+    /// <summary>A wall to grab beside the player on side dir, where no ClimbBlocker's entity is in the way.</summary>
     public bool ClimbCheck(int dir, int yAdd = 0) => On.Celeste.Player.ClimbCheckHooks.Invoke(this, dir, yAdd);
     public bool orig_ClimbCheck(int dir, int yAdd) =>
-        dir != 0 && CollideCheck<Solid>(Position + new Vector2(dir * 2f, yAdd));
+        dir != 0 && CollideCheck<Solid>(Position + new Vector2(dir * 2f, yAdd))
+        && (Scene == null || !ClimbBlocker.Check(Scene, this, Position + new Vector2(dir * 2f, yAdd)));
 
     /// <summary>Climbing up is blocked by a solid just above the head.</summary>
     public bool ClimbHopBlockedCheck() => On.Celeste.Player.ClimbHopBlockedCheckHooks.Invoke(this);

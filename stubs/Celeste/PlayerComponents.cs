@@ -74,6 +74,12 @@ public class Holdable : Component {
         return true;
     }
 
+    /// <summary>Taken off its entity, it is no longer held.</summary>
+    public override void Removed(Entity entity) {
+        Holder = null;
+        base.Removed(entity);
+    }
+
     public void Release(Vector2 force) {
         if (Holder == null) return;
         Holder = null;
@@ -153,6 +159,12 @@ public class Leader : Component {
 
     public void LoseFollower(Follower follower) {
         if (Followers.Remove(follower)) follower.Leader = null;
+    }
+
+    /// <summary>When its entity leaves the scene (the player dies), the followers stop following.</summary>
+    public override void EntityRemoved(Scene scene) {
+        foreach (Follower follower in Followers.ToList()) LoseFollower(follower);
+        base.EntityRemoved(scene);
     }
 
     /// <summary>Each follower trails the one before it, a few steps behind on the leader's path.</summary>

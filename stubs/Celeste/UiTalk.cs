@@ -49,14 +49,27 @@ public class TalkComponent : Component {
         UI.Highlighted = over && hoverTimer > 0.1f;
     }
 
+    /// <summary>A fresh prompt each time the spot is put on an entity.</summary>
+    public override void Added(Entity entity) {
+        base.Added(entity);
+        UI = null;
+    }
+
+    /// <summary>Takes the prompt away but keeps UI set, so a talk callback that removes its own spot lets the Update that called it finish.</summary>
     public override void Removed(Entity entity) {
-        Forget();
+        if (PlayerOver == this) PlayerOver = null;
+        UI?.RemoveSelf();
         base.Removed(entity);
     }
 
     public override void EntityRemoved(Scene scene) {
         Forget();
         base.EntityRemoved(scene);
+    }
+
+    public override void SceneEnd(Scene scene) {
+        Forget();
+        base.SceneEnd(scene);
     }
 
     private void Forget() {

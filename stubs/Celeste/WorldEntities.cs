@@ -468,6 +468,7 @@ public class DashBlock : Solid {
 }
 
 /// <summary>A wall that crumbles when something rumbles it.</summary>
+[Tracked]
 public class CrumbleWallOnRumble : Solid {
     public EntityID id;
     public bool permanent;
@@ -665,8 +666,8 @@ public class AngryOshiro : Entity {
     public AngryOshiro(Vector2 position, bool fromCutscene) : base(position) {
         this.fromCutscene = fromCutscene;
         Collider = new Circle(14f);
-        Add(new PlayerCollider(OnPlayer));
         Add(bounceCollider = new PlayerCollider(OnPlayerBounce, new Hitbox(28f, 6f, -14f, -14f)));
+        Add(new PlayerCollider(OnPlayer));
     }
 
     public AngryOshiro(EntityData data, Vector2 offset) : this(data.Position + offset, false) { }
@@ -677,7 +678,11 @@ public class AngryOshiro : Entity {
             Position = Calc.Approach(Position, new Vector2(Position.X, player.CenterY), 60f * Engine.DeltaTime);
     }
 
-    public void OnPlayer(Player player) => player.Die((player.Center - Center).SafeNormalize(Vector2.UnitX));
+    /// <summary>Touching it kills, unless the player was just bounced up off its head.</summary>
+    public void OnPlayer(Player player) {
+        if (player.Speed.Y < 0f && player.Bottom <= CenterY) return;
+        player.Die((player.Center - Center).SafeNormalize(Vector2.UnitX));
+    }
 
     public void OnPlayerBounce(Player player) {
         if (player.Bottom > CenterY) return;
@@ -727,6 +732,7 @@ public class BadelineBoost : Entity {
         player.RefillDash();
         if (nodeIndex >= nodes.Length) {
             Finish();
+            RemoveSelf();
             yield break;
         }
         Vector2 from = Position, to = nodes[nodeIndex];
@@ -739,9 +745,9 @@ public class BadelineBoost : Entity {
         Collidable = true;
     }
 
+    /// <summary>Ends a throw; a booster with nodes left stays to be used again from the next one.</summary>
     public void Finish() {
         travelling = false;
-        RemoveSelf();
     }
 }
 

@@ -74,6 +74,7 @@ public static class Everest {
     /// <summary>Loads a module as the loader does: registers its types, constructs it, loads settings, Load, Initialize.</summary>
     public static EverestModule LoadModule(Assembly assembly, EverestModuleMetadata metadata) {
         WorldRegistry.RegisterVanilla();
+        EntityRegistry.Register(typeof(Everest).Assembly); // the stand-in mods' [CustomEntity] types, as their own modules would register them
         Tracker.Register(assembly);
         EntityRegistry.Register(assembly);
         Engine.Commands.Register(assembly);

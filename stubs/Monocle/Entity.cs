@@ -202,10 +202,11 @@ public class ComponentList : IEnumerable<Component> {
     public void Remove(IEnumerable<Component> list) { foreach (Component c in list.ToArray()) Remove(c); }
     public void RemoveAll<T>() where T : Component => Remove(GetAll<T>().Cast<Component>().ToList());
 
-    // Components added during the update run from the next frame; removed ones stop at once.
+    // Components added during the update run from the next frame; removed ones stop at once. A component runs while it
+    // is in the list, whether or not its Added override passed the entity on to the base.
     public void Update() {
         foreach (Component c in components.ToArray())
-            if (c.Entity == Entity && c.Active) c.Update();
+            if (c.Active && components.Contains(c)) c.Update();
     }
 
     public void Render() {

@@ -22,6 +22,7 @@ public static class MInput {
 
     public static void Update() {
         Keyboard.Update();
+        Mouse.Update();
         foreach (VirtualInput input in VirtualInputs.ToArray()) input.Update();
     }
 
@@ -70,13 +71,16 @@ public class GamePadData {
     public bool RightTriggerCheck(float threshold) => false;
 }
 
-/// <summary>The host has no mouse: no button is down.</summary>
+/// <summary>The host has no mouse: no button is down unless held through Hold (taking effect on the next frame's update).</summary>
 public class MouseData {
     public Vector2 Position;
-    public bool CheckLeftButton => false;
-    public bool CheckRightButton => false;
-    public bool PressedLeftButton => false;
-    public bool PressedRightButton => false;
+    private bool heldLeft, heldRight, left, right, prevLeft, prevRight;
+    public void Hold(bool leftButton, bool rightButton) { heldLeft = leftButton; heldRight = rightButton; }
+    internal void Update() { prevLeft = left; prevRight = right; left = heldLeft; right = heldRight; }
+    public bool CheckLeftButton => !MInput.Disabled && left;
+    public bool CheckRightButton => !MInput.Disabled && right;
+    public bool PressedLeftButton => CheckLeftButton && !prevLeft;
+    public bool PressedRightButton => CheckRightButton && !prevRight;
 }
 
 /// <summary>The keys and game pad buttons bound to one action.</summary>

@@ -8,7 +8,7 @@ namespace SantasGifts25.Tests;
 public class HostTests {
     [Fact]
     public void LoadsMapWarnsOfUnknownEntityAndPlayerLandsOnTiles() {
-        string output = TestHost.Run($"load {TestHost.Map("floor.xml")}", "run 30", "entities");
+        string output = TestHost.Run("aim 0 0", $"load {TestHost.Map("floor.xml")}", "run 30", "entities");
         Assert.Contains("Failed loading entity NoSuchMod/Thing", output);
         Assert.Contains("Celeste.SolidTiles at (0, 0)", output);
         Assert.Equal(new Vector2(40, 160), TestHost.Get().Player.Position);

@@ -7,7 +7,7 @@ namespace SantasGifts25.Tests;
 public class ModuleTests {
     [Fact]
     public void LoadRegistersTheModuleStatesOnASpawnedPlayer() {
-        TestHost.Run($"load {TestHost.Map("floor.xml")}", "run 1");
+        TestHost.Run("aim 0 0", $"load {TestHost.Map("floor.xml")}", "run 1");
         Assert.IsType<SantasGifts25Module>(TestHost.Get().Module);
         var machine = TestHost.Get().Player.StateMachine;
         var names = Enumerable.Range(0, machine.StateCount).Select(machine.GetStateName).ToList();

@@ -134,13 +134,15 @@ public class EndCutscene : CutsceneEntity
 
         var alexcor = AlexDummyWalkTo(Alex, CutsceneNode.Find("alex_walkto_pos_0").X);
 
-        // While a goal routine is running, the walk is handed over through swapTo instead of
-        // replacing it; this cast assumes that goal is always AgentGoalMadelineBoost and fails on
-        // any other goal.
-        if (Alex.GoalRoutine != null)
-            (Alex.CurrentGoal as AgentGoalMadelineBoost).swapTo = alexcor;
+        // While a boost goal is running, the walk is handed over through swapTo instead of
+        // replacing it; any other goal or follow routine is replaced by the walk.
+        if (Alex.GoalRoutine != null && Alex.CurrentGoal is AgentGoalMadelineBoost boostGoal)
+            boostGoal.swapTo = alexcor;
         else
+        {
+            Alex.CurrentGoal = null;
             Alex.GoalRoutine = new Coroutine(alexcor);
+        }
     }
 
     public IEnumerator MaddyDummyWalkToThenLookUp()

@@ -827,7 +827,7 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg
         {
             // A second request during a transition is ignored.
             if (Transitioning) return;
-            Engine.Graphics.GraphicsDevice.Clear(Color.Black); //hack-ing fix
+            Engine.Graphics?.GraphicsDevice.Clear(Color.Black); //hack-ing fix
             Audio.Play("event:/snowy_ssc4/sfx/transition");
             Transitioning = true;
             // 0.75s covers the 0.25s fade out and the 0.25s fade in, with margin, before doors act

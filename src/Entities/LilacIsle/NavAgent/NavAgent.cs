@@ -1126,7 +1126,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 					k = i + (j - i) / 2;
 					int other = availableNodes[k];
 					// heuristic adds patience by checking nodes closer to the end.
-					if (timeToReach[node] + heuristic_eval[node] * 1.5f < timeToReach[other] + heuristic_eval[node] * 1.5f) {
+					if (timeToReach[node] + heuristic_eval[node] * 1.5f < timeToReach[other] + heuristic_eval[other] * 1.5f) {
 						j = k - 1;
 					} else {
 						i = k + 1;
@@ -1184,9 +1184,9 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 					}
 				}
 				if (reachedEnd) break;
-				// The explored node is removed only after its neighbours are processed, so an
-				// insertion at index 0 would be removed here instead of it.
-				availableNodes.RemoveAt(0);
+				// The explored node is removed by value once its neighbours are processed, since
+				// a cheaper neighbour may now sit before it at index 0.
+				availableNodes.Remove(exploreNode);
 			}
 			
 			int current = startNode;

@@ -72,9 +72,8 @@ public class Explosion : RoguelikeEntity
             var boss = entity as Enemies.Boss;
             boss?.TakeDamage(4, boss.Center - Center);
 
-            // Returning here ends the whole loop, so enemies listed after a non-EnemyBase are not
-            // damaged this frame.
-            if (entity is not Enemies.EnemyBase enemy) return;
+            // A boss is not an EnemyBase; it was hit above, so the loop moves on to the next enemy.
+            if (entity is not Enemies.EnemyBase enemy) continue;
 
             var vecToEnemy = enemy.Center - Center;
 
