@@ -126,13 +126,30 @@ public class Host {
         return Enum.TryParse(name, true, out Keys key) ? new List<Keys> { key } : null;
     }
 
-    /// <summary>Holds a button, or several joined by '+', for the given frames while the scene runs, then lets go.</summary>
+    /// <summary>
+    /// Holds a button, or several joined by '+', for the given frames while the scene runs, then lets go; MouseLeft
+    /// and MouseRight hold the mouse's buttons.
+    /// </summary>
     public bool Press(string name, int frames = 1) {
-        List<List<Keys>> keys = name.Split('+').Select(KeysOf).ToList();
-        if (keys.Any(k => k == null || k.Count == 0)) return false;
+        string[] names = name.Split('+');
+        bool left = names.Contains("MouseLeft", StringComparer.OrdinalIgnoreCase), right = names.Contains("MouseRight", StringComparer.OrdinalIgnoreCase);
+        List<List<Keys>> keys = names.Where(n => !n.StartsWith("Mouse", StringComparison.OrdinalIgnoreCase)).Select(KeysOf).ToList();
+        if (keys.Any(k => k == null || k.Count == 0) || keys.Count + (left ? 1 : 0) + (right ? 1 : 0) != names.Length) return false;
         foreach (List<Keys> k in keys) MInput.Keyboard.Hold(k[0], true);
+        MInput.Mouse.Hold(left, right);
         Run(frames);
         foreach (List<Keys> k in keys) MInput.Keyboard.Hold(k[0], false);
+        MInput.Mouse.Hold(false, false);
+        return true;
+    }
+
+    /// <summary>Puts the player in a state given by its registered name or its number; false when there is none.</summary>
+    public bool EnterState(string name) {
+        StateMachine machine = Player?.StateMachine;
+        if (machine == null) return false;
+        int state = Enumerable.Range(0, machine.StateCount).FirstOrDefault(i => machine.GetStateName(i).Equals(name, StringComparison.OrdinalIgnoreCase), -1);
+        if (state < 0) return false;
+        machine.State = state;
         return true;
     }
 
@@ -152,6 +169,9 @@ public class Host {
             case "press":
                 int frames = args.Length > 2 ? int.Parse(args[2]) : 1;
                 Out.WriteLine(Press(args[1], frames) ? $"Pressed {args[1]} for {frames} frames; {PlayerLine()}" : $"No button {args[1]}");
+                break;
+            case "state":
+                Out.WriteLine(EnterState(args[1]) ? $"State {Player.StateMachine.GetStateName(Player.StateMachine.State)}; {PlayerLine()}" : $"No state {args[1]}");
                 break;
             case "aim":
                 MInput.Stick = new Vector2(F(1), F(2));

@@ -34,7 +34,7 @@ public class ATK_Space_Dash : TriggerBoss.Attack
             tpos += new Vector2(0, (Calc.NextFloat(Calc.Random) - 0.5f) * 500f);
             boss.TweenSpeed(tpos, 100f);
             t -= 0.1f;
-            yield return 0.1;
+            yield return 0.1f;
         }
 
         Audio.Play("event:/new_content/game/general/10_farewell/glitch_short", boss.Center);

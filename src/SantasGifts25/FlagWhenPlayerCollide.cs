@@ -36,7 +36,7 @@ public class FlagWhenPlayerCollide : Entity
                 var typesFromSid = EntityRegistry.GetKnownTypesFromSid(t);
                 // Only the first type registered for an entity ID is watched; an unknown ID adds
                 // nothing.
-                var type = typesFromSid?.First();
+                var type = typesFromSid?.FirstOrDefault();
                 if (type != null)
                 {
                     Types.Add(type);

@@ -280,10 +280,11 @@ public class Level : Scene {
     /// <summary>Ends the cutscene without its skip action.</summary>
     public void CancelCutscene() => EndCutscene();
 
-    /// <summary>Skips the running cutscene: runs its skip action, then ends it.</summary>
+    /// <summary>Skips the running cutscene: closes its open dialog, runs its skip action, then ends it.</summary>
     public void SkipCutscene() {
         if (!InCutscene) return;
         SkippingCutscene = true;
+        Entities.Remove(Entities.Concat(Entities.ToAdd).OfType<Textbox>());
         onCutsceneSkip?.Invoke(this);
         if (onCutsceneSkipResetZoom) ResetZoom();
         EndCutscene();

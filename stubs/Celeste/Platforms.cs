@@ -35,7 +35,12 @@ public abstract class Platform : Entity {
     public abstract void MoveHExact(int move);
     public abstract void MoveVExact(int move);
 
-    public void MoveH(float moveH) {
+    /// <summary>A move's lift speed is its distance over the frame, unless one is given.</summary>
+    public void MoveH(float moveH) => MoveH(moveH, Engine.DeltaTime == 0f ? 0f : moveH / Engine.DeltaTime);
+    public void MoveV(float moveV) => MoveV(moveV, Engine.DeltaTime == 0f ? 0f : moveV / Engine.DeltaTime);
+
+    public void MoveH(float moveH, float liftSpeedH) {
+        LiftSpeed.X = liftSpeedH;
         movementCounter.X += moveH;
         int move = (int)Math.Round(movementCounter.X);
         if (move == 0) return;
@@ -43,7 +48,8 @@ public abstract class Platform : Entity {
         MoveHExact(move);
     }
 
-    public void MoveV(float moveV) {
+    public void MoveV(float moveV, float liftSpeedV) {
+        LiftSpeed.Y = liftSpeedV;
         movementCounter.Y += moveV;
         int move = (int)Math.Round(movementCounter.Y);
         if (move == 0) return;
@@ -51,10 +57,8 @@ public abstract class Platform : Entity {
         MoveVExact(move);
     }
 
-    public void MoveH(float moveH, float liftSpeedH) { LiftSpeed.X = liftSpeedH; MoveH(moveH); }
-    public void MoveV(float moveV, float liftSpeedV) { LiftSpeed.Y = liftSpeedV; MoveV(moveV); }
     public void MoveTo(Vector2 position) { MoveH(position.X - ExactPosition.X); MoveV(position.Y - ExactPosition.Y); }
-    public void MoveTo(Vector2 position, Vector2 liftSpeed) { LiftSpeed = liftSpeed; MoveTo(position); }
+    public void MoveTo(Vector2 position, Vector2 liftSpeed) { MoveH(position.X - ExactPosition.X, liftSpeed.X); MoveV(position.Y - ExactPosition.Y, liftSpeed.Y); }
     public void MoveToX(float x) => MoveH(x - ExactPosition.X);
     public void MoveToY(float y) => MoveV(y - ExactPosition.Y);
     public void ZeroRemainderX() => movementCounter.X = 0f;

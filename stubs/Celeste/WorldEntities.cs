@@ -1207,9 +1207,12 @@ public class WindController : Entity {
         };
     }
 
+    /// <summary>The level's wind approaches the pattern's and pushes the player (a tenth of it, in px/s).</summary>
     public override void Update() {
         base.Update();
-        if (Scene is Level level) level.Wind = Calc.Approach(level.Wind, targetSpeed, 1000f * Engine.DeltaTime);
+        if (Scene is not Level level) return;
+        level.Wind = Calc.Approach(level.Wind, targetSpeed, 1000f * Engine.DeltaTime);
+        if (level.Wind != Vector2.Zero) level.Tracker.GetEntity<Player>()?.WindMove(level.Wind * 0.1f * Engine.DeltaTime);
     }
 }
 

@@ -18,13 +18,13 @@ public static class EntityRegistry {
 
     public static IEnumerable<string> KnownSids => loaders.Keys;
 
-    public static List<Type> GetKnownTypesFromSid(string sid) => typesBySid.TryGetValue(sid, out var list) ? list : null;
+    public static List<Type> GetKnownTypesFromSid(string sid) => typesBySid.TryGetValue(sid, out var list) ? list : new List<Type>();
     public static List<string> GetKnownSidsFromType(Type type) => sidsByType.TryGetValue(type, out var list) ? list : new List<string>();
 
     /// <summary>Registers every [CustomEntity] class of the assembly.</summary>
     public static void Register(Assembly assembly) {
         foreach (Type type in assembly.GetTypes())
-            foreach (CustomEntityAttribute attr in type.GetCustomAttributes<CustomEntityAttribute>())
+            foreach (CustomEntityAttribute attr in type.GetCustomAttributes<CustomEntityAttribute>(false))
                 foreach (string id in attr.IDs) Register(type, id);
     }
 

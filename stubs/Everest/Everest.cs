@@ -98,13 +98,13 @@ public static class Everest {
 
         public static void RegisterEvents(Assembly assembly) {
             foreach (Type t in assembly.GetTypes())
-                foreach (Entities.CustomEventAttribute a in t.GetCustomAttributes<Entities.CustomEventAttribute>())
+                foreach (Entities.CustomEventAttribute a in t.GetCustomAttributes<Entities.CustomEventAttribute>(false))
                     foreach (string id in a.IDs) Events[id] = t;
         }
 
         public static void RegisterBackdrops(Assembly assembly) {
             foreach (Type t in assembly.GetTypes())
-                foreach (Backdrops.CustomBackdropAttribute a in t.GetCustomAttributes<Backdrops.CustomBackdropAttribute>())
+                foreach (Backdrops.CustomBackdropAttribute a in t.GetCustomAttributes<Backdrops.CustomBackdropAttribute>(false))
                     foreach (string id in a.IDs) Backdrops[id] = t;
         }
 

@@ -122,6 +122,27 @@ public class BossesTests {
     }
 
     [Fact]
+    public void FrostWindPushesThePlayerAlongTheFloor() {
+        TestHost.Run("load " + TestHost.Map("bosses-frost.xml") + " wide");
+        PlayerHealth = 100000;
+        Assert.True(RunUntil(() => H.Level.Wind.X != 0f, 12000));
+        TestHost.Run("player 560 80", "run 30");
+        Assert.InRange(Math.Abs(H.Player.X - 560), 10f, 40f);
+        Assert.Equal(Math.Sign(H.Level.Wind.X), Math.Sign(H.Player.X - 560));
+    }
+
+    [Fact]
+    public void SpaceDashDriftsTwoAndAHalfSecondsBeforeItsBombs() {
+        Load("space");
+        PlayerHealth = 100000;
+        Assert.True(RunUntil(() => Current is ATK_Space_Dash, 12000));
+        var known = new HashSet<Entity>(H.Level.Entities);
+        int frames = 0;
+        Assert.True(RunUntil(() => ++frames > 0 && H.Level.Entities.OfType<ATK_Space_Spiral.PBomb>().Any(b => !known.Contains(b)), 300));
+        Assert.InRange(frames, 150, 240); // 25 waits of 0.1 s, each ending on the frame after it runs out
+    }
+
+    [Fact]
     public void AttackObjectsLowerPlayerHealthAndThePlayerDiesAtZero() {
         Load("fire");
         TestHost.Run("player 24 80");

@@ -81,9 +81,12 @@ public class CutscenesTests {
     [InlineData("space", "hub", "welvitia_planet_cyanilAct", "welvitia_planet_myceliaAct")]
     public void SkippedCutsceneEndsWithItsFlags(string map, string room, string on, string off) {
         Load(map, room);
+        TestHost.Run("run 20"); // into the first dialog, where there is one
         Assert.True(InScene);
         Skip();
         Assert.False(InScene);
+        AssertFlags(on, off);
+        TestHost.Run("run 600"); // a skipped scene's dialog runs no more of its callbacks
         AssertFlags(on, off);
     }
 
@@ -184,8 +187,7 @@ public class CutscenesTests {
     [Fact]
     public void CyanilRadioSceneTurnsTheSpaceshipRightAndFadesOut() {
         Load("space", "cyanil");
-        Player.StateMachine.State = Spaceship.SpaceshipState;
-        TestHost.Run("player 1504 112", "run 2");
+        TestHost.Run("state Spaceship", "player 1504 112", "run 2");
         Assert.True(Flag("welvitia_cyanil_fadein"));
         Assert.Equal(MathHelper.PiOver2, Player.Get<Spaceship.ShipStats>().ship.sprite.Rotation, 4);
         RunUntil(() => !InScene);

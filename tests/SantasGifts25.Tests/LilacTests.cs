@@ -136,7 +136,7 @@ public class LilacTests {
     }
 
     [Fact]
-    public void GoalTriggerRulesFlagRequiredReuseAndFollowCompletionFlag() {
+    public void GoalTriggerRulesFlagRequiredReuseAndFollowEndFlag() {
         Load("lilac-goals.xml", "run 2");
         // Goto needs "blocked" false; with it set, entering gives no goal and the trigger stays.
         Run("flag blocked on", "player 40 160", "run 2");
@@ -145,10 +145,11 @@ public class LilacTests {
         Assert.IsType<AgentGoalGotoNode>(Alex.CurrentGoal);
         Assert.Contains(new EntityID("a", 3), Level.Session.DoNotLoad);
 
-        // A follow goal overrides only when told to, and carries its completion flag.
+        // A follow goal overrides only when told to, and ends once its flag is set.
         Run("player 104 160", "run 2");
-        var follow = Assert.IsType<AgentGoalFollowPlayer>(Alex.CurrentGoal);
-        Assert.Equal("followed", follow.OnCompleteFlag);
+        Assert.IsType<AgentGoalFollowPlayer>(Alex.CurrentGoal);
+        Run("player 300 160", "run 60", "flag followed on", "run 1");
+        Assert.Null(Alex.CurrentGoal);
     }
 
     [Fact]

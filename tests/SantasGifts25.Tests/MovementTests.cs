@@ -171,6 +171,7 @@ public class MovementTests {
         TestHost.Run("run 5", "aim 1 0", "press Dash", "aim 0 0", "run 22", "press Jump");
         var zip = First<HoneyZipMover>();
         Assert.Equal(Player.StNormal, Player.StateMachine.State);
+        Assert.True(Player.Speed.X > 0f, "the jump takes the block's speed");
         Assert.True(zip.X > 56f && zip.X < 200f, $"let go mid-way at {zip.X}");
         TestHost.Run("run 120");
         Assert.Equal(56f, zip.X);
@@ -323,6 +324,7 @@ public class MovementTests {
         Load("platinum", "b");
         TestHost.Run("run 2");
         Assert.Null(First<LobbyPlatinum>());
+        Assert.IsType<Celeste.Mod.CollabUtils2.Entities.SilverBerry>(First<Celeste.Mod.CollabUtils2.Entities.SilverBerry>());
         Assert.False(Flag("lobbyPlat"));
 
         MapData grog = Host.ReadMap(TestHost.Map("movement-platinum.xml"));
@@ -332,6 +334,7 @@ public class MovementTests {
         Load("platinum", "b");
         TestHost.Run("run 2");
         Assert.InRange(Vector2.Distance(Player.Position, First<LobbyPlatinum>().Position), 0f, 9f);
+        Assert.Single(Level.Entities.OfType<Celeste.Mod.CollabUtils2.Entities.SilverBerry>()); // the room's own silver berry is gone
         Assert.True(Flag("lobbyPlat"));
         TestHost.Run("player 100 200", "run 120");
         Assert.False(SantasGifts25Module.SaveData.hasLobbyPlat);

@@ -179,9 +179,7 @@ public class RpgTests {
         Assert.True(p.X - x >= 40);
         mana = p.PlayerStats.Mana;
 
-        MInput.Mouse.Hold(true, false);
-        TestHost.Run("run 2");
-        MInput.Mouse.Hold(false, false);
+        TestHost.Run("press MouseLeft 2");
         LinearProjectile shot = Assert.Single(All<LinearProjectile>(s));
         Assert.True(shot.FromPlayer);
         Vector2 toCursor = Vector2.Normalize(s.Tracker.GetEntity<Cursor>().TruePosition - shot.Center);
@@ -393,9 +391,7 @@ public class RpgTests {
         RpgGameScene s = Start();
         RpgPlayer p = s.Player;
         p.Inventory.ReplaceItem((Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.PlayerInventory.PassiveItem)Activator.CreateInstance(item, p), 0);
-        MInput.Mouse.Hold(true, false);
-        TestHost.Run("run 2");
-        MInput.Mouse.Hold(false, false);
+        TestHost.Run("press MouseLeft 2");
         Assert.Equal(shots, All<Projectile>(s).Count(pr => pr.FromPlayer));
     }
 

@@ -62,17 +62,11 @@ public class AgentGoalGotoNode : AgentGoal
     }
 }
 
-public class AgentGoalFollowPlayer : AgentGoal
+public class AgentGoalFollowPlayer(Player madeline, string endFlag, bool overrideCurrent) : AgentGoal
 {
-    public Player Madeline;
-    public bool OverrideCurrent;
-
-    public AgentGoalFollowPlayer(Player madeline, string endFlag, bool overrideCurrent)
-    {
-        Madeline = madeline;
-        OnCompleteFlag = endFlag;
-        OverrideCurrent = overrideCurrent;
-    }
+    public Player Madeline = madeline;
+    public string EndOnFlagSet = endFlag;
+    public bool OverrideCurrent = overrideCurrent;
 
     public override IEnumerator Do(NavAgent alex)
     {

@@ -516,7 +516,9 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 				}
 			}
 			if (GoalRoutine?.Active ?? false) {
-				GoalRoutine.Update();
+				// A follow goal ends once its flag is set.
+				if (CurrentGoal is AgentGoalFollowPlayer follow && !string.IsNullOrEmpty(follow.EndOnFlagSet) && SceneAs<Level>().Session.GetFlag(follow.EndOnFlagSet)) GoalRoutine.Cancel();
+				else GoalRoutine.Update();
 				if (!GoalRoutine.Active) {
 					// A finished goal sets its completion flag, if any, before both goal fields
 					// are cleared.
