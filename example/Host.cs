@@ -133,8 +133,8 @@ public class Host {
     public bool Press(string name, int frames = 1) {
         string[] names = name.Split('+');
         bool left = names.Contains("MouseLeft", StringComparer.OrdinalIgnoreCase), right = names.Contains("MouseRight", StringComparer.OrdinalIgnoreCase);
-        List<List<Keys>> keys = names.Where(n => !n.StartsWith("Mouse", StringComparison.OrdinalIgnoreCase)).Select(KeysOf).ToList();
-        if (keys.Any(k => k == null || k.Count == 0) || keys.Count + (left ? 1 : 0) + (right ? 1 : 0) != names.Length) return false;
+        List<List<Keys>> keys = names.Except(["MouseLeft", "MouseRight"], StringComparer.OrdinalIgnoreCase).Select(KeysOf).ToList();
+        if (keys.Any(k => k == null || k.Count == 0)) return false;
         foreach (List<Keys> k in keys) MInput.Keyboard.Hold(k[0], true);
         MInput.Mouse.Hold(left, right);
         Run(frames);

@@ -138,7 +138,7 @@ public class BossesTests {
         Assert.True(RunUntil(() => Current is ATK_Space_Dash, 12000));
         var known = new HashSet<Entity>(H.Level.Entities);
         int frames = 0;
-        Assert.True(RunUntil(() => ++frames > 0 && H.Level.Entities.OfType<ATK_Space_Spiral.PBomb>().Any(b => !known.Contains(b)), 300));
+        for (; frames < 300 && !H.Level.Entities.OfType<ATK_Space_Spiral.PBomb>().Any(b => !known.Contains(b)); frames++) H.Run(1);
         Assert.InRange(frames, 150, 240); // 25 waits of 0.1 s, each ending on the frame after it runs out
     }
 
