@@ -147,7 +147,7 @@ public class Host {
     public bool EnterState(string name) {
         StateMachine machine = Player?.StateMachine;
         if (machine == null) return false;
-        int state = Enumerable.Range(0, machine.StateCount).FirstOrDefault(i => machine.GetStateName(i).Equals(name, StringComparison.OrdinalIgnoreCase), -1);
+        int state = Enumerable.Range(0, machine.StateCount).FirstOrDefault(i => machine.GetStateName(i).Equals(name, StringComparison.OrdinalIgnoreCase) || i.ToString() == name, -1);
         if (state < 0) return false;
         machine.State = state;
         return true;
