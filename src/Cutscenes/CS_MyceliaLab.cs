@@ -24,10 +24,12 @@ public class CS_MyceliaLab : CutsceneEntity {
     }
 
     /// <summary>
-    /// The blackout grade and the leave flag are applied on every end. The player's state is not
+    /// The blackout grade and the leave flag are applied on every end. The player's state is
     /// restored here.
     /// </summary>
     public override void OnEnd(Level level) {
+        Audio.Stop(alarm, false);
+        player.StateMachine.State = Player.StNormal;
         level.SnapColorGrade("SSC2025/welvitia/blackout");
         level.Session.SetFlag("welvitia_lab_leave");
     }
