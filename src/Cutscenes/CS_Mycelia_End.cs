@@ -26,6 +26,7 @@ public class CS_Mycelia_End : CutsceneEntity {
     /// </summary>
     public override void OnEnd(Level level) {
         level.Session.SetFlag("welvitia_final_heart");
+        player.StateMachine.State = Player.StNormal;
         radiosfx?.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
         if (WasSkipped) {
             level.Session.Audio.Music.Event = SFX.EventnameByHandle("event:/welvitia/ssc25/music/nightingale");
