@@ -592,6 +592,8 @@ public class BiuManager : Entity
         if (levelData == null)
         {
             Logger.Log(LogLevel.Error, "SantasGifts25Module", $"BiuManager: Room \"{room}\" not found!");
+            Draw.SpriteBatch.End();
+            Engine.Graphics.GraphicsDevice.SetRenderTarget(null);
             return;
         }
         string bg = levelData.Bg;
