@@ -168,7 +168,15 @@ public class HoneyZipMover : Solid {
         // keep drawing a track.
         scene.Remove(pathRenderer);
         pathRenderer = null;
+        honeyLayer?.Dispose();
+        honeyLayer = null;
         base.Removed(scene);
+    }
+
+    public override void SceneEnd(Scene scene) {
+        base.SceneEnd(scene);
+        honeyLayer?.Dispose();
+        honeyLayer = null;
     }
 
     public override void Update() {
