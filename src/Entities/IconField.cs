@@ -28,6 +28,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
 
         private VirtualRenderTarget Target;
         private VirtualRenderTarget Field;
+        private Vector2 fieldOrigin;
 
         private Vector2 Speed;
 
@@ -54,8 +55,8 @@ namespace Celeste.Mod.SantasGifts25.Entities
             // Sized to the barrier, so icon tiles drawn outside its width and height are cut off
             // by the target edge.
             Target = new VirtualRenderTarget("SSC2025_IconField" + data.ID, (int)Width, (int)Height, 1, false, false);
-            // Sized to the display mode rather than the level, since the barrier renderer draws in
-            // screen space into it.
+            // Sized to the display mode rather than the level; the barrier renderer's world-space
+            // output is shifted by the camera position into it.
             Field = new VirtualRenderTarget("SSC2025_IconFieldBG" + data.ID, Engine.Graphics.GraphicsDevice.DisplayMode.Width, Engine.Graphics.GraphicsDevice.DisplayMode.Height, 1, false, false);
 
             this.Speed = data.Vector2("speedX", "speedY", Vector2.One * 10);
@@ -126,9 +127,10 @@ namespace Celeste.Mod.SantasGifts25.Entities
 
             // Drawing into render targets happens in Update, before the frame's render pass binds
             // the screen, so Render only blits finished textures.
+            fieldOrigin = Calc.Floor(SceneAs<Level>().Camera.Position);
             Engine.Graphics.GraphicsDevice.SetRenderTarget(Field);
             Engine.Graphics.GraphicsDevice.Clear(Color.Transparent);
-            Draw.SpriteBatch.Begin();
+            Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, Matrix.CreateTranslation(-fieldOrigin.X, -fieldOrigin.Y, 0f));
             Rect.Render();
             base.Render();
             Draw.SpriteBatch.End();
@@ -151,8 +153,22 @@ namespace Celeste.Mod.SantasGifts25.Entities
 
         public override void Render()
         {
-            Draw.SpriteBatch.Draw(Field, Vector2.Zero, color);
+            Draw.SpriteBatch.Draw(Field, fieldOrigin, color);
             Draw.SpriteBatch.Draw(Target, Position, IconTint);
+        }
+
+        public override void Removed(Scene scene)
+        {
+            base.Removed(scene);
+            Target.Dispose();
+            Field.Dispose();
+        }
+
+        public override void SceneEnd(Scene scene)
+        {
+            base.SceneEnd(scene);
+            Target.Dispose();
+            Field.Dispose();
         }
     }
 }
