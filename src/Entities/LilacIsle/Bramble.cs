@@ -75,7 +75,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle {
 
                 // The cross product equals the segment length times the point's distance from the
                 // line, so area² < len² · R² means the point lies within R pixels of the line.
-                int area = point1.X * offset.Y - point1.Y * offset.X;
+                long area = (long)point1.X * offset.Y - (long)point1.Y * offset.X;
                 return area * area < comparison;
             }
 
