@@ -59,6 +59,8 @@ public class EndCutscene : CutsceneEntity
         // State 0 returns control to the player; this runs whether the scene finished or was
         // skipped.
         Maddy.StateMachine.State = 0;
+        level.CanRetry = true;
+        level.SaveQuitDisabled = false;
         Ghost.RemoveSelf();
         Theo.RemoveSelf();
         // On skip the walk coroutines never reach their targets, so both characters are snapped to
