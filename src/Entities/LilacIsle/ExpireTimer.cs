@@ -82,8 +82,11 @@ public class ExpireTimer : Entity
     {
         // On respawn the live time goes back to the last saved checkpoint and the sub-millisecond
         // remainder is dropped.
+        bool wasRunning = RemainingMilliseconds > 0;
         RemainingMilliseconds = SantasGifts25Module.Session.FunRemaining;
         partialTime = 0;
+        if (wasRunning && RemainingMilliseconds <= 0)
+            StoreTimeToSession();
     }
 
     private void StoreTimeToSession() //works on key and respawn
@@ -110,7 +113,7 @@ public class ExpireTimer : Entity
 
         //exit early
         if (level.Transitioning || level.InCutscene
-            || SantasGifts25Module.Session.FunRemaining <= 0
+            || (SantasGifts25Module.Session.FunRemaining <= 0 && RemainingMilliseconds <= 0)
             || SantasGifts25Module.Session.FunUIComplete)
             return;
         
@@ -150,6 +153,8 @@ public class ExpireTimer : Entity
         if (RemainingMilliseconds <= 0)
         {
             RemainingMilliseconds = 0;
+            if (SantasGifts25Module.Session.FunRemaining <= 0)
+                StoreTimeToSession();
 
             Audio.Play("event:/SC2020_heartShard_get");
             Audio.Play("event:/char/madeline/death");
