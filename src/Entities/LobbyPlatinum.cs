@@ -59,6 +59,10 @@ public class LobbyPlatinum : SilverBerry
         // The carried flag is cleared on every death; if it was set, dying sends the player to the
         // fixed lobby level with the reset flag instead of respawning.
         PlayerDeadBody db = orig(player, direction, b1, b2);
+        if (db == null)
+        {
+            return db;
+        }
 
         if (SaveData.hasLobbyPlat)
         {
