@@ -83,7 +83,7 @@ public class StormBoss : TriggerBoss {
             // Runs only on frames with no tween active. Speed.Y shifts opposite to the sign of the
             // player's vertical offset, by its reciprocal: 16 px apart gives 0.0625, 64 px about
             // 0.016, so a closer player means a stronger push.
-            if (Tweens.Count == 0) Speed.Y -= 1 / (Player.Position.Y - Position.Y);
+            if (Tweens.Count == 0 && Player.Position.Y != Position.Y) Speed.Y -= 1 / (Player.Position.Y - Position.Y);
             yield return 0;
         }
     }
