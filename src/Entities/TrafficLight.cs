@@ -99,7 +99,7 @@ public class TrafficLight : Entity {
 		bool c = false;
 		// Crosses as many phase boundaries as the step spans, so a large offset or frame can skip
 		// whole phases; a zero-duration phase would still only be entered once per pass.
-		while(a > rem) {
+		while(a > rem && seq.Sum(s => s.duration) > 0) {
 			r += rem * seq[idx].change;
 			a -= rem;
 			idx = (idx + 1) % seq.Count;
