@@ -280,7 +280,7 @@ public abstract class TriggerBoss : Actor
                 Vector2 p = Calc.Approach(Position, to, rate * Engine.DeltaTime);
                 MoveH(p.X - Position.X, onCollide: Stop);
                 MoveV(p.Y - Position.Y, onCollide: Stop);
-                if (Position == to || flag) yield break;
+                if (p == to || flag) yield break;
                 yield return null;
             }
         }
