@@ -19,6 +19,8 @@ public abstract class FakeActivator(TriggerPlugin source) : Trigger(new EntityDa
 
     private bool Activated;
 
+    private bool ActivationPending;
+
     private Player Player;
 
     public void ActivateAll()
@@ -73,7 +75,11 @@ public abstract class FakeActivator(TriggerPlugin source) : Trigger(new EntityDa
             {
                 // The first activation is deferred to a coroutine; later frames with the condition
                 // still true activate directly.
-                this.Add(new Coroutine(this.DelayedActivateAll(), true));
+                if (!this.ActivationPending)
+                {
+                    this.ActivationPending = true;
+                    this.Add(new Coroutine(this.DelayedActivateAll(), true));
+                }
                 return;
             }
             this.ActivateAll();
@@ -95,6 +101,7 @@ public abstract class FakeActivator(TriggerPlugin source) : Trigger(new EntityDa
     private IEnumerator DelayedActivateAll()
     {
         yield return 0;
+        this.ActivationPending = false;
         this.ActivateAll();
         yield break;
     }
