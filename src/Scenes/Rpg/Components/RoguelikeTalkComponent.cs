@@ -9,7 +9,7 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Components
 {
     public class RoguelikeTalkComponent : Component
     {
-        public RoguelikeTalkComponent PlayerOver;
+        public static RoguelikeTalkComponent PlayerOver;
         public bool Enabled = true;
         public Rectangle Bounds;
         public Vector2 DrawAt;
@@ -61,6 +61,24 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Components
                 RemoveSelf();
             }
             base.Update();
+        }
+
+        public override void Removed(Entity entity)
+        {
+            if (PlayerOver == this) PlayerOver = null;
+            base.Removed(entity);
+        }
+
+        public override void EntityRemoved(Scene scene)
+        {
+            if (PlayerOver == this) PlayerOver = null;
+            base.EntityRemoved(scene);
+        }
+
+        public override void SceneEnd(Scene scene)
+        {
+            if (PlayerOver == this) PlayerOver = null;
+            base.SceneEnd(scene);
         }
 
         public override void DebugRender(Camera camera)
