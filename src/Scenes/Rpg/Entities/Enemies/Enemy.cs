@@ -136,12 +136,14 @@ public abstract class Enemy : RoguelikeActor
 
             case > 1:
             {
-                // After these boss attacks, spin attacks are excluded too; the list may become
-                // empty.
+                // After these boss attacks, spin attacks are excluded too, unless nothing else
+                // remains.
                 if (LastAttack is Bosses.Attacks.StupidAttack or Bosses.Attacks.SpinAttack)
                 {
                     validAttacks = validAttacks.Where(a => a != LastAttack).ToList();
-                    validAttacks = validAttacks.Where(a => a is not Bosses.Attacks.SpinAttack).ToList();
+                    var withoutSpin = validAttacks.Where(a => a is not Bosses.Attacks.SpinAttack).ToList();
+                    if (withoutSpin.Count > 0)
+                        validAttacks = withoutSpin;
                 }
                 else if (LastAttack != null)
                 {
