@@ -42,9 +42,8 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies
             // straight away from the slime's center.
             if (CollideCheck<RpgPlayer>()){
                 Vector2 direction = Player.Center - Center;
-                // If both centers coincide the direction is zero and Normalize yields NaN
-                // components.
-                direction.Normalize();
+                // If both centers coincide the direction is left at zero.
+                direction = direction.SafeNormalize();
                 Player.TakeDamage(1, direction, 420);
             }
             base.Update();
