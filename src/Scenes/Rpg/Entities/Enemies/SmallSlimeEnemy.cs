@@ -46,8 +46,8 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies
                 // Same per-frame contact damage as the large slime, but with a weaker knockback
                 // (240 against 420).
                 Vector2 direction = Player.Center - Center;
-                // A zero offset between centers makes Normalize produce NaN.
-                direction.Normalize();
+                // A zero offset between centers leaves the direction at zero.
+                direction = direction.SafeNormalize();
                 Player.TakeDamage(1, direction, 240);
             }
             base.Update();
