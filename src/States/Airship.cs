@@ -1,6 +1,7 @@
 using Celeste.Mod.SantasGifts25.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;
+using System.Linq;
 
 namespace Celeste.Mod.SantasGifts25.States
 {
@@ -587,14 +588,14 @@ namespace Celeste.Mod.SantasGifts25.States
             }
 
             /// <summary>
-            /// The count is taken before this enemy is removed, so a count of 1 or less means it
-            /// was the last one and the next wave starts.
+            /// Enemies already destroyed, this one included, are not counted, so a count of zero
+            /// means it was the last one and the next wave starts.
             /// </summary>
             public virtual void Destroy()
             {
                 Destroyed = true;
                 eh.activeEnemies--;
-                if (Scene.Tracker.GetEntities<Enemy>().Count <= 1)
+                if (Scene.Tracker.GetEntities<Enemy>().Count(e => !((Enemy)e).Destroyed) == 0)
                 {
                     SantasGifts25Module.Session.WaveIndex++;
                     eh.Ready = true;
