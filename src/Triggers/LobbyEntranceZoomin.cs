@@ -30,10 +30,17 @@ public class LobbyEntranceZoomin : Trigger {
     /// </summary>
     private static bool _hooks_enabled = false;
     private static ILHook IL_TalkComponentUI_Render;
+    private static int _hook_users = 0;
+    private bool _holds_hook = false;
     
     public Level level;
 
     private void Hook() {
+        if (_holds_hook) {
+            return;
+        }
+        _holds_hook = true;
+        _hook_users++;
         if (_hooks_enabled) {
             return;
         }
@@ -43,7 +50,12 @@ public class LobbyEntranceZoomin : Trigger {
     }
 
     private void Unhook() {
-        if (!_hooks_enabled) {
+        if (!_holds_hook) {
+            return;
+        }
+        _holds_hook = false;
+        _hook_users--;
+        if (_hook_users > 0 || !_hooks_enabled) {
             return;
         }
         IL_TalkComponentUI_Render.Dispose();
