@@ -168,7 +168,21 @@ public class SP_Fireball : MagicTrigger
                 RemoveSelf();
             }
 
-            Position += dir * Engine.DeltaTime * 100 * vel;
+            Vector2 move = dir * Engine.DeltaTime * 100 * vel;
+            int steps = (int)Math.Ceiling(move.Length() / (Collider.Width / 2f));
+            for (int s = 0; s < steps; s++)
+            {
+                Position += move / steps;
+                if (CollideCheck<Solid>() || CollideCheck<IceBlock>())
+                {
+                    break;
+                }
+            }
+
+            if (SceneAs<Level>()?.IsInBounds(Position) == false)
+            {
+                RemoveSelf();
+            }
             // Speed grows 10% per frame, so it doubles in about 7 frames.
             vel *= 1.1f;
         }
