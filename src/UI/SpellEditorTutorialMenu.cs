@@ -40,9 +40,10 @@ public static class SpellEditorTutorialMenu
         if (!ShouldAddMenu)
             return;
 
-        // A new presentation is made on every pause-menu build, even if the button is never
-        // pressed. It receives the sound instance as it is at that moment.
-        presentation = new CustomPresentation(usingSfx);
+        // A new presentation is made on every pause-menu build outside a replay, even if the button
+        // is never pressed. The replay makes its own once its sound instance has started.
+        if (!inCutscene)
+            presentation = new CustomPresentation(usingSfx);
 
         // The button is matched by its localized Retry label and goes right after it. Without a
         // match, no button is added.
@@ -109,6 +110,7 @@ public static class SpellEditorTutorialMenu
         }
 
         usingSfx = Audio.Play("event:/state/cafe_computer_active", player.Position);
+        presentation = new CustomPresentation(usingSfx);
         Audio.Play("event:/new_content/game/10_farewell/cafe_computer_on", player.Position);
         Audio.Play("event:/new_content/game/10_farewell/cafe_computer_startupsfx", player.Position);
 
