@@ -165,6 +165,21 @@ namespace Celeste.Mod.SantasGifts25
             VhbScene = scene;
         }
 
+        public override void Removed(Scene scene)
+        {
+            base.Removed(scene);
+            // A pending wind-up coroutine may have been dropped with the player, so the guards reopen here.
+            CanThrowFlag = true;
+            canJumpFlag = true;
+        }
+
+        public override void SceneEnd(Scene scene)
+        {
+            base.SceneEnd(scene);
+            CanThrowFlag = true;
+            canJumpFlag = true;
+        }
+
         private static bool canJumpFlag = true;
         public static void Hook_PlayerJump(On.Celeste.Player.orig_Jump orig, Player player, bool particles, bool playSfx)
         {
