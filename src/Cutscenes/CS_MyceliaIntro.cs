@@ -5,8 +5,7 @@ using Monocle;
 namespace Celeste.Mod.SantasGifts25.Cutscenes;
 
 /// <summary>
-/// The static is stopped when the dialogue ends. A skip leaves its stop to the event, because OnEnd
-/// does not stop radioSfx.
+/// The static is stopped when the dialogue ends, or by OnEnd on a skip.
 /// </summary>
 [CustomEvent("SSC2025/MyceliaIntro")]
 public class CS_MyceliaIntro : CutsceneEntity {
@@ -29,6 +28,7 @@ public class CS_MyceliaIntro : CutsceneEntity {
 
     public override void OnEnd(Level level) {
         player.StateMachine.State = 0;
+        radioSfx?.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
     }
 
     public IEnumerator Cutscene(Level level) {
