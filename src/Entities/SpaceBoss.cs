@@ -40,8 +40,8 @@ public class SpaceBoss : TriggerBoss {
         while (true) {
             // Only when no tween is running, Speed.Y shrinks by the inverse of the vertical gap to
             // the player. A smaller gap gives a larger step, and the step's sign flips when the
-            // player is above; a gap of zero divides by zero.
-            if (Tweens.Count == 0) Speed.Y -= 1f / (Player.Position.Y-Position.Y);
+            // player is above; a gap of zero leaves it as it is.
+            if (Tweens.Count == 0 && Player.Position.Y != Position.Y) Speed.Y -= 1f / (Player.Position.Y-Position.Y);
             yield return 0;
         }
     }
