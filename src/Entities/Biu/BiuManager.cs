@@ -93,7 +93,16 @@ public class BiuManager : Entity
     public override void Removed(Scene scene)
     {
         (Scene as Level).Session.SetFlag("biu_manager_open", false);
+        buffer?.Dispose();
+        buffer = null;
         base.Removed(scene);
+    }
+
+    public override void SceneEnd(Scene scene)
+    {
+        base.SceneEnd(scene);
+        buffer?.Dispose();
+        buffer = null;
     }
     
     public bool Open => OpenPercent >= 1f;
