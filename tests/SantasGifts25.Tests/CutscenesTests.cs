@@ -144,6 +144,7 @@ public class CutscenesTests {
         RunUntil(() => !InScene);
         Assert.Equal("SSC2025/welvitia/blackout", Level.colorGradeTo);
         Assert.Equal("event:/welvitia/ssc25/music/mycelia_reveal", Level.Session.Audio.Music.Event);
+        Assert.Equal(Player.StNormal, Player.StateMachine.State);
     }
 
     [Theory]
@@ -155,6 +156,7 @@ public class CutscenesTests {
         RunUntil(() => !InScene);
         Assert.Equal("event:/welvitia/ssc25/music/nightingale", Level.Session.Audio.Music.Event);
         if (!skip) Assert.Equal(1f, Level.Session.Audio.Music.GetParam("ethereal"));
+        Assert.Equal(Player.StNormal, Player.StateMachine.State);
     }
 
     [Theory]
@@ -243,6 +245,11 @@ public class CutscenesTests {
         Assert.False(Flag("welvitia_NAOMI_Bullet2"));
         Assert.Equal(2, Count<Airship.Fighter>());
         Assert.True(Find<Airship.Fighter>().Invincible);
+
+        // Both fighters of a wave downed in the same frame still bring the next.
+        foreach (Airship.Fighter f in Level.Entities.OfType<Airship.Fighter>()) f.remainingLife = 0;
+        TestHost.Run("run 3");
+        Assert.Equal(2, SantasGifts25Module.Session.WaveIndex);
     }
 
     [Fact]

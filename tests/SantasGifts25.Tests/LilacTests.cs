@@ -62,6 +62,8 @@ public class LilacTests {
         // Temporary floors come first in the mesh, then the tiles' floors.
         Assert.Equal(0, EasyKeys()["lift"]);
         Assert.Equal(1, EasyKeys()["ledge"]);
+        // A flag over two floors names the first.
+        Assert.Equal(1, EasyKeys()["both"]);
 
         ExpireTimer timer = Timer;
         long before = timer.RemainingMilliseconds;
@@ -90,6 +92,14 @@ public class LilacTests {
         Assert.Equal(0, Session.FunRemaining);
         Assert.True(Session.ProcFailureMessage);
         Assert.Contains(new EntityID("d-bedroom", 948), Level.Session.DoNotLoad);
+
+        // A checkpoint with under a second left saves none; the live time still runs out and records the failure.
+        Load("lilac-init.xml", "run 2");
+        Timer.RemainingMilliseconds = 500;
+        Session.AgentKeys.Add(new EntityID("b", 1));
+        Run("run 60");
+        Assert.Equal(0, Timer.RemainingMilliseconds);
+        Assert.True(Session.ProcFailureMessage);
     }
 
     [Fact]
@@ -280,6 +290,8 @@ public class LilacTests {
         Assert.Null(Level.Entities.FindFirst<EndCutscene>());
         Assert.Equal(Alex.StSitting, Alex.StateMachine.State);
         Assert.Equal(0, Player.StateMachine.State);
+        Assert.True(Level.CanRetry);
+        Assert.False(Level.SaveQuitDisabled);
 
         // Time left: she talks, and the talk prompt goes.
         Run("player 1180 160", "run 2", "press Talk", "run 600");
@@ -352,6 +364,10 @@ public class LilacTests {
         Run("player 230 104", "run 3");
         Assert.Null(Player);
         Assert.Single(Level.Entities.OfType<PlayerDeadBody>());
+
+        // Inside a long diagonal's box, but far from its line.
+        Run("load " + TestHost.Map("lilac-things.xml") + " long", "run 3");
+        Assert.False(Player.Dead);
     }
 
     [Fact]

@@ -75,6 +75,16 @@ public class MovementTests {
         Assert.Null(Player.Holding);
         Vector2 speed = (Vector2)Field(sack, "Speed");
         Assert.True(speed.X > 0f && speed.Y < 0f, $"thrown forward and up: {speed}");
+
+        // A load during the jump's wind-up leaves the next jump winding up too.
+        DragAndLift("b");
+        Hold("Grab", true);
+        TestHost.Run("press Jump", "run 2");
+        DragAndLift("b");
+        Hold("Grab", true);
+        TestHost.Run("press Jump", "run 10");
+        Hold("Grab", false);
+        Assert.Equal(Player.StDummy, Player.StateMachine.State);
     }
 
     [Fact]
@@ -336,6 +346,11 @@ public class MovementTests {
         Assert.InRange(Vector2.Distance(Player.Position, First<LobbyPlatinum>().Position), 0f, 9f);
         Assert.Single(Level.Entities.OfType<Celeste.Mod.CollabUtils2.Entities.SilverBerry>()); // the room's own silver berry is gone
         Assert.True(Flag("lobbyPlat"));
+        // A death that an invincible player does not die keeps the platinum.
+        SaveData.Instance.Assists.Invincible = true;
+        Player.Die(Vector2.Zero);
+        SaveData.Instance.Assists.Invincible = false;
+        Assert.True(SantasGifts25Module.SaveData.hasLobbyPlat);
         TestHost.Run("player 100 200", "run 120");
         Assert.False(SantasGifts25Module.SaveData.hasLobbyPlat);
         Assert.Equal("SSC2025/3-Hard/grog", Level.Session.Area.SID);
