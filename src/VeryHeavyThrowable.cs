@@ -375,19 +375,16 @@ namespace Celeste.Mod.SantasGifts25
             {
             }
         }
-        private void pj()
+        private void OnDragPickup()
         {
             this.State = StDrag;
         }
-        private void pk()
+        private void OnDragRelease()
         {
             this.State = StNormal;
         }
-        private void pl(Vector2 p)
+        private void OnHoldRelease(Vector2 p)
         {
-            Vector2 v = Input.GetAimVector();
-            int my = Input.MoveY;
-
             // The throw speed is applied only when not aiming straight down and not pressing down.
             // Otherwise the sack is just put down with its current speed.
             if (Input.GetAimVector() != Vector2.UnitY && Input.MoveY <= 0.5)
@@ -495,10 +492,10 @@ namespace Celeste.Mod.SantasGifts25
 
             this.Drag = new Draggable(Player, this);
             Drag.DragCollider = new Hitbox(22, 8, -11, -8);
-            Drag.OnPickup = pj;
-            Drag.OnRelease = pk;
+            Drag.OnPickup = OnDragPickup;
+            Drag.OnRelease = OnDragRelease;
             base.Add(Swap = new ComponentSwapper<Draggable, Holdable>(Drag, Hold));
-            Hold.OnRelease = pl;
+            Hold.OnRelease = OnHoldRelease;
         }
 
         public override void Update()
