@@ -86,8 +86,8 @@ public class UniversalTalker : TalkComponent {
     private static string NewHoverIdle(string oldstr) {
 	// Any Planet in the current scene switches every prompt to the arrow icon. With no scene or no
 	// Planet, the original icon stays.
-	var playerI = Monocle.Engine.Scene?.Tracker.GetEntity<Planet>();
-	if (playerI == null) return oldstr;
+	var planet = Monocle.Engine.Scene?.Tracker.GetEntity<Planet>();
+	if (planet == null) return oldstr;
 	return "downarrow";
     }
 }

@@ -18,7 +18,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
         {
             var self_dyn = DynamicData.For(self);
             // Without a stored plumage the player returns to state 0 (normal).
-            if (self_dyn.Get<BezierPlumage>("SantasGifts.BezierPlumage") is not BezierPlumage bols)
+            if (self_dyn.Get<BezierPlumage>("SantasGifts.BezierPlumage") is not BezierPlumage feather)
                 return 0;
 
             self.starFlyBloom.Alpha = Calc.Approach(self.starFlyBloom.Alpha, 0.7f, 2f * Engine.DeltaTime);
@@ -27,11 +27,11 @@ namespace Celeste.Mod.SantasGifts25.Entities
             {
                 // During the intro the player is frozen once the remaining intro time drops to 20%
                 // or less.
-                self.Speed *= ((bols.introTimer <= (bols.introMaxTime*0.2)) ? 0 : 1);
+                self.Speed *= ((feather.introTimer <= (feather.introMaxTime*0.2)) ? 0 : 1);
             }
             else
             {
-                Vector2 desiredAngle = bols.GetNextFeatherDirection();
+                Vector2 desiredAngle = feather.GetNextFeatherDirection();
                 Vector2 currAngle = Calc.SafeNormalize(self.Speed, Vector2.Zero);
                 currAngle = self.starFlyLastDir = ((currAngle == Vector2.Zero) ? desiredAngle : Calc.RotateTowards(currAngle, Calc.Angle(desiredAngle), 50.585052f * Engine.DeltaTime));
                 // The rotated direction is overwritten right away, so the dot check always sees an
@@ -53,7 +53,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
                 // Position comes only from the curve at parameter T, and Speed is zeroed; the
                 // -4/+4 offsets align the player with the curve point.
                 self.Speed = Vector2.Zero;
-                Vector2 ph = bols.GetPointOnCurve(bols.T);
+                Vector2 ph = feather.GetPointOnCurve(feather.T);
                
                 self.MoveToX(ph.X - 4, null);
                 self.MoveToY(ph.Y + 4, null);
@@ -118,8 +118,8 @@ namespace Celeste.Mod.SantasGifts25.Entities
                 self.starFlyTimer -= Engine.DeltaTime;
                 // T advances so the whole curve takes exactly GetTimer seconds, matching
                 // starFlyTimer; either one reaching its end exits the state.
-                bols.T += Engine.DeltaTime/GetTimer(self);
-                if(self.starFlyTimer <= 0f || bols.T >= 1f)
+                feather.T += Engine.DeltaTime/GetTimer(self);
+                if(self.starFlyTimer <= 0f || feather.T >= 1f)
                 {
                     if(Input.MoveY.Value == -1)
                     {

@@ -184,13 +184,13 @@ namespace Celeste.Mod.SantasGifts25.Entities
             // The angle between the dash and that direction sets the result: up to 67.5° spins
             // clockwise, 112.5° or more spins counter-clockwise, and anything between, such as a
             // dash along the arm, rebounds.
-            float dot = MathF.Acos(Calc.Clamp(Vector2.Dot(dashDirection, hitVector), -1, 1));
-            dot = MathF.Abs(dot);
-            if (dot <= 3 * MathF.PI / 8)
+            float angle = MathF.Acos(Calc.Clamp(Vector2.Dot(dashDirection, hitVector), -1, 1));
+            angle = MathF.Abs(angle);
+            if (angle <= 3 * MathF.PI / 8)
             {
                 return PinwheelSpinDirection.Clockwise;
             }
-            else if (dot >= 5 * MathF.PI / 8)
+            else if (angle >= 5 * MathF.PI / 8)
             {
                 return PinwheelSpinDirection.CounterClockwise;
             }

@@ -474,8 +474,8 @@ public abstract class TriggerBoss : Actor
         }
         public void TweenSpeed(Vector2 to, float rate)
         {
-            Add(new Coroutine(TweenPositionRoutine()));
-            IEnumerator TweenPositionRoutine()
+            Add(new Coroutine(TweenSpeedRoutine()));
+            IEnumerator TweenSpeedRoutine()
             {
                 while (true)
                 {

@@ -88,9 +88,9 @@ public abstract class TriggerPlugin<T> : TriggerPlugin where T : Trigger
     /// <summary>
     /// Dictionary.Add throws on a duplicate key, so a subclass cannot add width or height again.
     /// </summary>
-    protected void Add<S>(string value, S fallback)
+    protected void Add<S>(string key, S fallback)
     {
-        Defaults.Add(value, fallback);
+        Defaults.Add(key, fallback);
     }
 
     public EntityData Data(Dictionary<string, object> attrs, Vector2 position, Vector2[] nodes = null)

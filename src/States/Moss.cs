@@ -18,14 +18,14 @@ namespace Celeste.Mod.SantasGifts25.States
         public MossStateBan() : base(active: true, visible: false)
         { }
 
-        private float maxLifetime = .57f;
+        private float remainingLifetime = .57f;
 
         public override void Update()
         {
             base.Update();
-            maxLifetime -= Engine.DeltaTime;
+            remainingLifetime -= Engine.DeltaTime;
 
-            if (maxLifetime <= 0) RemoveSelf();
+            if (remainingLifetime <= 0) RemoveSelf();
         }
     }
 

@@ -96,10 +96,10 @@ public class PerchComponent() : Component(true, false) {
     }
 
     private static void Player_UpdateSprite(On.Celeste.Player.orig_UpdateSprite orig, Player self) {
-        PerchComponent altDashComponent = self.Get<PerchComponent>();
+        PerchComponent perch = self.Get<PerchComponent>();
         // A null component gives a null id, which never equals a state, so players without the
         // component keep the normal sprite logic.
-        if (altDashComponent?.StPerch != self.StateMachine.State) {
+        if (perch?.StPerch != self.StateMachine.State) {
             orig(self);
             return;
         }
@@ -110,8 +110,8 @@ public class PerchComponent() : Component(true, false) {
         self.Sprite.Stop();
         // Maps tangential speed, signed by facing, onto frames 0 to 5 in 30-unit steps: 0 speed
         // gives frame 3, 60 gives 5, -90 gives 0.
-        int f = (int) Math.Clamp(MathF.Floor(altDashComponent.AlongSpeed*(int)self.Facing/30f) + 3, 0, 5);
-        self.Sprite.Texture = altDashComponent.Perch[f];
+        int f = (int) Math.Clamp(MathF.Floor(perch.AlongSpeed*(int)self.Facing/30f) + 3, 0, 5);
+        self.Sprite.Texture = perch.Perch[f];
     }
 
     private static void Player_OnRegisterStates(Player player) {

@@ -60,14 +60,14 @@ public class EnemySpawn : RoguelikeEntity
             return;
         }
         
-        Enemy enemyType = GetEnemyFromWave(WaveId);
-        if (enemyType != null)
+        Enemy enemy = GetEnemyFromWave(WaveId);
+        if (enemy != null)
         {
             if (!MarkedForDeletion)
             {
                 // Flags the scene as spawning until SpawnRoutine ends.
                 Scene.spawning = true;
-                Add(new Coroutine(SpawnRoutine(enemyType)));
+                Add(new Coroutine(SpawnRoutine(enemy)));
             }
         }
 

@@ -173,23 +173,23 @@ public class ObservatoryMenu : RoguelikeEntity
         var selectedConstellations = new Constellation[3];
         // This is a copy, so removing picked names leaves the source list intact for the loop's
         // own bookkeeping.
-        var fixedStarWeights = new List<(string name, float weight)>(starWeights);
+        var remainingStarWeights = new List<(string name, float weight)>(starWeights);
 
         for (var i = 0; i < selectedConstellations.Length; i++)
         {
             // This guard also protects ChooseWeightedRandom, whose fallback indexes the last
             // element and would throw on an empty array.
-            if (fixedStarWeights.Count == 0)
+            if (remainingStarWeights.Count == 0)
             {
                 Logger.Log(LogLevel.Info, "DEBUG", "tell marlow she fucked up");
                 break;
             }
 
-            var selectedName = ChooseWeightedRandom(fixedStarWeights.ToArray());
+            var selectedName = ChooseWeightedRandom(remainingStarWeights.ToArray());
             selectedConstellations[i] = ConstellationFromName(selectedName);
             // RemoveAll by name rather than by index, so the drawn name is dropped wherever it
             // sits.
-            fixedStarWeights.RemoveAll(c => c.name == selectedName);
+            remainingStarWeights.RemoveAll(c => c.name == selectedName);
         }
 
         return selectedConstellations;

@@ -195,11 +195,11 @@ public class PlayerHud : RoguelikeEntity
     
         // The overlay grows from 1 to 14 pixels tall as progress goes 0 to 1 and fills upward from
         // the bottom of the square.
-        float barWidth = MathHelper.Lerp(1f, 14f, Player.TeleportCooldownProgress);
-        Vector2 drawPosition = position + new Vector2(1, 1 + 15 - barWidth);
+        float barHeight = MathHelper.Lerp(1f, 14f, Player.TeleportCooldownProgress);
+        Vector2 drawPosition = position + new Vector2(1, 1 + 15 - barHeight);
 
         GFX.Game["rpg/hud/coolitemsquare"].Draw(position);
         GFX.Game["rpg/items/passive/tele"].Draw(position);
-        Draw.Rect(drawPosition, 14f, (float)Math.Floor(barWidth), Color.White * 0.25f); 
+        Draw.Rect(drawPosition, 14f, (float)Math.Floor(barHeight), Color.White * 0.25f); 
    }
 }

@@ -28,7 +28,7 @@ public class SobItem(RpgPlayer player) : PassiveItem(":SSC2025/fluffwing/sob:", 
         
         // Spread factor falls as health drops. Health at 0 or below falls into the default and
         // gets the widest spread.
-        float healthLostMultiplier = Player.Health switch {
+        float spreadMultiplier = Player.Health switch {
             >= 4 => 4f,
             3 => 2f,
             2 => 1f,
@@ -41,7 +41,7 @@ public class SobItem(RpgPlayer player) : PassiveItem(":SSC2025/fluffwing/sob:", 
         var accuracyValue = Calc.Range(Calc.Random, -Vector2.One, Vector2.One);
         // At full health, an offset of length 4 outweighs the unit direction, so shots can go
         // almost anywhere. At 1 health the deviation is under about 6 degrees.
-        var span = Calc.SafeNormalize(accuracyValue) * healthLostMultiplier;
+        var span = Calc.SafeNormalize(accuracyValue) * spreadMultiplier;
         var spanDirection = direction + span;
         spanDirection.Normalize();
         

@@ -40,11 +40,10 @@ public class CenterMovement : BasicMovement
         var roomPos = new Vector2(roomData.X, roomData.Y);
         var roomWidth = (float)roomData.Width;
         var roomHeight = (float)roomData.Height;
-        // Despite its name this is the room centre: room position plus half the width and height.
-        var upperLeft = new Vector2(roomPos.X + roomWidth / 2, roomPos.Y + roomHeight / 2);
+        var roomCenter = new Vector2(roomPos.X + roomWidth / 2, roomPos.Y + roomHeight / 2);
 
         // Center of the room
-        return upperLeft - new Vector2(8f, 8f);
+        return roomCenter - new Vector2(8f, 8f);
     }
 }
 
@@ -78,10 +77,9 @@ public class RotateAttack : BasicAttack
         var roomPos = new Vector2(roomData.X, roomData.Y);
         var roomWidth = (float)roomData.Width;
         var roomHeight = (float)roomData.Height;
-        var upperLeft = new Vector2(roomPos.X + roomWidth / 2, roomPos.Y + roomHeight / 2);
+        var roomCenter = new Vector2(roomPos.X + roomWidth / 2, roomPos.Y + roomHeight / 2);
 
-        var center = upperLeft;
-        var spawnPosition = center;
+        var spawnPosition = roomCenter;
         
         Enemy.Sprite.Play("onechargeenter");
         var bfly = Enemy as Butterfly;
