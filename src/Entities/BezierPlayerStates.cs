@@ -145,7 +145,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
                     Input.Rumble(RumbleStrength.Medium, RumbleLength.Medium);
                     return 0;
                 }
-                else if (self.starFlyTimer < 0.5f && ((Entity)self).Scene.OnInterval(0.05f))
+                else if (self.starFlyTimer < 0.5f && self.Scene.OnInterval(0.05f))
                 {
                     if(self.Sprite.Color == self.starFlyColor )
                     {

@@ -405,7 +405,7 @@ namespace Celeste.Mod.SantasGifts25.Entities {
 
 				EngineEntity.UnloadCurrentScene();
 				yield return 1f;
-				((Scene as Level).Session as Session).SetFlag("3D_LEVEL_COMPLETED", true);
+				(Scene as Level).Session.SetFlag("3D_LEVEL_COMPLETED", true);
 
 				Logger.Info("Forest3DWalk", "3D Level Completed");
 			}

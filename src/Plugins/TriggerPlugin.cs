@@ -147,7 +147,7 @@ public abstract class TriggerPlugin<T> : TriggerPlugin where T : Trigger
         var ctor = typeof(T).GetConstructor(BindingFlags.Instance | BindingFlags.Public, Type.DefaultBinder, args, null);
         if(ctor != null)
         {
-            return (ctor.Invoke(new object[] {Data(attrs, position, nodes), Vector2.Zero}) as T) as Trigger;
+            return ctor.Invoke(new object[] {Data(attrs, position, nodes), Vector2.Zero}) as T;
         }
         else
         {

@@ -229,8 +229,8 @@ public class SpellEditorUI : Entity
                 }
                 // X is held in [32, 2500] and Y in [32, 1500] so a box cannot be pushed past the
                 // editable area.
-                rectangle.X = (int)Calc.Clamp(rectangle.X, 32, 2500);
-                rectangle.Y = (int)Calc.Clamp(rectangle.Y, 32, 1500);
+                rectangle.X = Calc.Clamp(rectangle.X, 32, 2500);
+                rectangle.Y = Calc.Clamp(rectangle.Y, 32, 1500);
                 rectangle.Width = Math.Max(rectangle.Width, 100);
                 // The minimum height grows with width and shrinks with name length so the label
                 // fits; for example width 200 and a 10 letter name give a minimum height of 40.

@@ -78,7 +78,7 @@ public class BiuManager : Entity
             openPercent = value;
             // The session flag mirrors whether the terminal is at all open. The static spike and
             // spinner hooks read this flag to ignore the player while it is set.
-            if((Scene as Level) is Level level)
+            if(Scene is Level level)
             {
                 level.Session.SetFlag("biu_manager_open", value > 0f);
             }

@@ -1009,7 +1009,7 @@ public class MadelineSpeedBooster : Component
                 // Horizontal sparks snap onto jump-throughs that are at most 6 px below the feet.
                 foreach (JumpThru jumpThru in base.Scene.Tracker.GetEntities<JumpThru>())
                 {
-                    if (s.CollideCheck(jumpThru) && s.Bottom - (float)jumpThru.Top <= 6f)
+                    if (s.CollideCheck(jumpThru) && s.Bottom - jumpThru.Top <= 6f)
                     {
                         s.MoveVExact((int)(jumpThru.Top - s.Bottom));
                     }

@@ -413,7 +413,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 			yield return 0.4f;
 
 			while (cassetteFlyLerp < 1f) {
-				if (((Scene)level).OnInterval(0.03f)) {
+				if (level.OnInterval(0.03f)) {
 					level.Particles.Emit(Player.P_CassetteFly, 2, Center, Vector2.One * 4f);
 				}
 				cassetteFlyLerp = Calc.Approach(cassetteFlyLerp, 1f, 1.6f * Engine.DeltaTime);

@@ -92,7 +92,7 @@ public class LeafPile : RoguelikeEntity
             // Only the first projectile decides the direction.
             if (collisions[0] is not Projectile projectile) return;
 
-            LeafParticles.Direction = Calc.Angle((collisions[0] as Projectile).Direction);
+            LeafParticles.Direction = Calc.Angle(projectile.Direction);
             EmitParticles();
         }
     }

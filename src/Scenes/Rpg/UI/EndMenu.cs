@@ -194,7 +194,7 @@ public class EndMenu : RoguelikeEntity
             if (BottomSelected) bottomWiggler.Start();
             if (Winner)
             {
-                ((RpgGameScene)Scene).Win();
+                Scene.Win();
                 return;
             }
 
@@ -206,18 +206,18 @@ public class EndMenu : RoguelikeEntity
                 {
                     Audio.BusStopAll("bus:/gameplay_sfx");
                     Audio.PauseGameplaySfx = false;
-                    Audio.ReleaseSnapshot(((RpgGameScene)Scene).Snapshot);
-                    ((RpgGameScene)Scene).Snapshot = null;
+                    Audio.ReleaseSnapshot(Scene.Snapshot);
+                    Scene.Snapshot = null;
                     // With no ReturnTo the wipe still plays but no scene change happens.
-                    if (((RpgGameScene)Scene).ReturnTo != null)
+                    if (Scene.ReturnTo != null)
                     {
-                        ((RpgGameScene)Scene).ReturnTo.Session.SetFlag("playmap", false);
+                        Scene.ReturnTo.Session.SetFlag("playmap", false);
                         RpgBuffers.Unload();
-                        ((RpgGameScene)Scene).ReturnTo.Session.Audio.Apply();
-                        new FadeWipe(((RpgGameScene)Scene).ReturnTo, true);
+                        Scene.ReturnTo.Session.Audio.Apply();
+                        new FadeWipe(Scene.ReturnTo, true);
                         // LevelLoader reloads from the returned session, so the flag changed above
                         // takes effect on that load.
-                        Engine.Scene = new LevelLoader(((RpgGameScene)Scene).ReturnTo.Session);
+                        Engine.Scene = new LevelLoader(Scene.ReturnTo.Session);
                     }
                 });
             }
@@ -228,14 +228,14 @@ public class EndMenu : RoguelikeEntity
                 {
                     Audio.BusStopAll("bus:/gameplay_sfx");
                     Audio.PauseGameplaySfx = false;
-                    Audio.ReleaseSnapshot(((RpgGameScene)Scene).Snapshot);
-                    ((RpgGameScene)Scene).Snapshot = null;
-                    if (((RpgGameScene)Scene).ReturnTo != null)
+                    Audio.ReleaseSnapshot(Scene.Snapshot);
+                    Scene.Snapshot = null;
+                    if (Scene.ReturnTo != null)
                     {
-                        ((RpgGameScene)Scene).ReturnTo.Session.SetFlag("quitout");
-                        ((RpgGameScene)Scene).ReturnTo.Session.Audio.Apply();
-                        new FadeWipe(((RpgGameScene)Scene).ReturnTo, true);
-                        Engine.Scene = new LevelLoader(((RpgGameScene)Scene).ReturnTo.Session);
+                        Scene.ReturnTo.Session.SetFlag("quitout");
+                        Scene.ReturnTo.Session.Audio.Apply();
+                        new FadeWipe(Scene.ReturnTo, true);
+                        Engine.Scene = new LevelLoader(Scene.ReturnTo.Session);
                     }
                 });
             }

@@ -59,7 +59,7 @@ public class MapMenu : RoguelikeEntity
         Opacity = Calc.Approach(Opacity, OpacityTarget, 8f * Engine.DeltaTime);
 
         // After death the fades still finish but the map can no longer open or close.
-        if (((RpgGameScene)Scene).PlayerDead) return;
+        if (Scene.PlayerDead) return;
 
         if (OpenMapCheck())
         {
@@ -130,7 +130,7 @@ public class MapMenu : RoguelikeEntity
         float maxY = 0;
         // The first pass finds the bounds of drawable rooms so the map can be centered; bounds
         // start at 0, so the origin is always inside them.
-        foreach (KeyValuePair<string, RoomData> roomData in ((RpgGameScene)Scene).Map.Rooms)
+        foreach (KeyValuePair<string, RoomData> roomData in Scene.Map.Rooms)
         {
             RoomData room = roomData.Value;
             
@@ -158,7 +158,7 @@ public class MapMenu : RoguelikeEntity
         float baseOffset = OffsetX - mapWidth / 2 - minX;
         float baseOffsetY = OffsetY - mapHeight / 2 - minY;
 
-        foreach (KeyValuePair<string, RoomData> roomData in ((RpgGameScene)Scene).Map.Rooms)
+        foreach (KeyValuePair<string, RoomData> roomData in Scene.Map.Rooms)
         {
             RoomData room = roomData.Value;
             if (!Player.PlayerStats.ShowMap && !room.Seen) continue;

@@ -71,7 +71,7 @@ public class PlayerHud : RoguelikeEntity
         Vector2 barPosition = new Vector2(40, 160); // posizione HUD in pixel scalati
         float barWidth = 244;
         float barHeight = 8;
-        Butterfly Boss = (Butterfly)Tracker.GetEntity<Butterfly>();
+        Butterfly Boss = Tracker.GetEntity<Butterfly>();
         float targetProgress = Boss.Health / (float)Boss.MaxHealth;
         
         // Particles burst only on the frame health drops, at the new end of the filled part.

@@ -15,8 +15,8 @@ public class BulletConstellation(RpgPlayer player) : Constellation(player, "Cons
         stats.BaseDamageMultiplier += 1;
         stats.BaseProjectileSpeed *= 1.5f;
         stats.BaseManaRegenFrames += 48;
-        // Triples and truncates the base attack delay, for example 6 becomes 18.
-        stats.BaseAttackRate = (int)(stats.BaseAttackRate * 3);
+        // Triples the base attack delay, for example 6 becomes 18.
+        stats.BaseAttackRate *= 3;
         
         ConstellationPlayer.Inventory.RecalculateStats();
     }
