@@ -51,16 +51,14 @@ public abstract class ActivatorPlugin<T> : ActivatorPlugin where T : FakeActivat
 
     public EntityData Data(Dictionary<string, object> attrs, Vector2 position, Vector2[] nodes = null)
     {
-        EntityData data = new();
-        return data;
+        return new();
     }
 
     public override Trigger TriggerFromPlugin(Dictionary<string, object> attrs, Vector2 position, Vector2[] nodes = null)
     {
         // A new T on every call. The attributes, position and nodes are not passed on; the
         // activator gets only this plugin.
-        FakeActivator activator = new T();
-        return activator.ctor(this);
+        return new T().ctor(this);
     }
 }
 

@@ -443,9 +443,7 @@ public class BiuManager : Entity
             bool moved = false;
             if (you != null && Open && !YouHasWon)
             {
-                Vector2 dir = Vector2.Zero;
-
-                dir = you.QueryInput();
+                Vector2 dir = you.QueryInput();
 
                 if (dir != Vector2.Zero && you.TryMove(dir))
                 {

@@ -251,10 +251,9 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg
                     // BeforeRender floors it.
                     shakeVector = new Vector2(x, y) * shakeStrength;
                 }
-                float num2 = 1.5f;
                 // Time drains 1.5x faster than real time, so a 0.3s shake actually lasts 0.2s. It
                 // uses raw delta, so it ignores time rate.
-                shakeTimer -= Engine.RawDeltaTime * num2;
+                shakeTimer -= Engine.RawDeltaTime * 1.5f;
             }
             else
             {

@@ -441,11 +441,8 @@ public class MapGenerator
         var mapData = new MapData();
 
         var i = 0;
-        foreach (var (placedPos, placedTemplate) in this.PlacedTemplates)
+        foreach (var (position, template) in this.PlacedTemplates)
         {
-            var position = placedPos;
-            var template = placedTemplate;
-
             // A grid cell maps to a 320 by 192 pixel room, so cell (2, -1) sits at (640, -192).
             int x = (int)(position.X * 320);
             int y = (int)(position.Y * 192);

@@ -75,8 +75,7 @@ public class AgentGoalTrigger : Trigger
             return;
 
         // Only the first nav agent in the level receives the goal.
-        var go = Level?.Entities?.FirstOrDefault(t=>t is NavAgent);
-        NavAgent agent = (NavAgent)go;
+        NavAgent agent = (NavAgent)Level?.Entities?.FirstOrDefault(t=>t is NavAgent);
         if (agent == null)
             return;
 
