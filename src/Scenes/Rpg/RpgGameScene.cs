@@ -366,15 +366,15 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg
         }
         private void OnRoomCompleted()
         {
-            // 1. Increment rooms cleared
+            // Increment rooms cleared
             RoomsCleared++;
 
-            // 2. Play confetti like summit checkpoint
+            // Play confetti like summit checkpoint
             Audio.Play("event:/game/07_summit/checkpoint_confetti");
             // The confetti appears at the player, offset by 8,8.
             Add(new SummitCheckpoint.ConfettiRenderer(Player.Position + new Vector2(8, 8)));
 
-            // 3. Optional: spawn some items
+            // Spawn some items
             SpawnItems();
         }
         public void SpawnItems(bool force = false)
