@@ -67,7 +67,7 @@ namespace Celeste.Mod.SantasGifts25
                 {
                     // Climb hops are blocked while dragging, or while the player overlaps either
                     // slip collider, so the player cannot hop up onto the sack from its side.
-                    if (v.State == 1 || v.SlipL.CollideCheck<Player>() || v.SlipR.CollideCheck<Player>()) return true;
+                    if (v.State == StDrag || v.SlipL.CollideCheck<Player>() || v.SlipR.CollideCheck<Player>()) return true;
                 }
             }
             return orig(player);
@@ -79,7 +79,7 @@ namespace Celeste.Mod.SantasGifts25
             {
                 // While dragging, the player may not climb at all, so a held grab stays a drag and
                 // never turns into a wall grab.
-                if (v.State == 1) return false;
+                if (v.State == StDrag) return false;
             }
             return orig(player, dir, yadd);
         }
@@ -130,7 +130,7 @@ namespace Celeste.Mod.SantasGifts25
             {
                 // If the carry ends during the wait, the throw is dropped and the flag reopens.
                 // The sprite offset is left as it is.
-                if (v.State != 2 || player.Holding is null)
+                if (v.State != StPickup || player.Holding is null)
                 {
                     CanThrowFlag = true;
                     yield break;

@@ -80,10 +80,10 @@ public class EndCutscene : CutsceneEntity
     {
         // Waits until the agent is grounded and in state 0 so the forced state below does not cut
         // off a jump or boost.
-        while (!alex.OnGround() || alex.StateMachine.State != 0)
+        while (!alex.OnGround() || alex.StateMachine.State != NavAgent.NavAgent.StNormal)
             yield return null;
 
-        alex.StateMachine.State = 0;
+        alex.StateMachine.State = NavAgent.NavAgent.StNormal;
 
         // A 2 pixel dead zone on each side; without it the agent would keep overshooting and
         // flipping direction around x.
@@ -174,7 +174,7 @@ public class EndCutscene : CutsceneEntity
         Maddy.Speed.X = -50f;
 
         yield return 0.5f;
-        Alex.StateMachine.State = 7;
+        Alex.StateMachine.State = NavAgent.NavAgent.StDummy;
         Alex.Sprite.Play("open_bag");
 
         yield return 3f;

@@ -83,7 +83,7 @@ public class LilacIsleLevelInitializer : Entity
         // Only the first NavAgent in the level is used; state 7 is skipped so no second fly
         // coroutine starts.
         NavAgent.NavAgent cat = self.level.Entities.FirstOrDefault(e => e is NavAgent.NavAgent, null) as NavAgent.NavAgent;
-        if (cat is null || cat.StateMachine.State == 7) return;
+        if (cat is null || cat.StateMachine.State == NavAgent.NavAgent.StDummy) return;
 
         cat.Add(new Coroutine(cat.CustomCassetteFly(targetPosition, control)));
     }

@@ -135,7 +135,7 @@ public class MadelineBoost : BadelineBoost
 
         if (!finalBoost)
         {
-            alex.StateMachine.State = 0;
+            alex.StateMachine.State = NavAgent.NavAgent.StNormal;
             alex.Speed.Y = -330f;
             alex.Speed.X = 0f;
             player.BadelineBoostLaunch(CenterX);

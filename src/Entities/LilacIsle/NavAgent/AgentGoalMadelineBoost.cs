@@ -110,7 +110,7 @@ public class AgentGoalMadelineBoost : AgentGoal
 
         alex.GrappleTo(Madeline.Position - new Vector2(0, 16));
         // Waits until the grapple has landed and the state machine enters state 4.
-        while (alex.StateMachine.State != 4)
+        while (alex.StateMachine.State != NavAgent.StOnGrapple)
             yield return null;
 
         alex.Sprite.Play("climb");
@@ -167,7 +167,7 @@ public class AgentGoalMadelineBoost : AgentGoal
 
         alex.Position = Madeline.Position;
         alex.Visible = true;
-        alex.StateMachine.State = 0;
+        alex.StateMachine.State = NavAgent.StNormal;
 
         Vector2 vector = new Vector2((float)Madeline.Facing, 0f);
         // A sideways facing gets an upward part, so the launch goes up and out, e.g. (250, -150)

@@ -44,7 +44,7 @@ public class AgentGoalSitDown : AgentGoal
         alex.Sprite.Play("sit");
         alex.Sprite.Scale = new Vector2(1.5f, 0.7f);
         Dust.BurstFG(alex.Position, (float)System.Math.PI / 2f, 4, 4);
-        alex.StateMachine.State = 5;
+        alex.StateMachine.State = NavAgent.StSitting;
         // The talk zone is a 32 by 8 box around the agent's feet.
         alex.Add(new TalkComponent(new Rectangle(-16, -8, 32, 8), new Vector2(0, -16), delegate (Player p)
         {

@@ -164,7 +164,7 @@ public class AgentNavEdgeGrapple : AgentNavEdge
         alex.GrappleTo((To as AgentNavNodeGrapple).Position);
         yield return null;
         // Waits while the grapple pull runs (state 3).
-        while (alex.StateMachine.State == 3)
+        while (alex.StateMachine.State == NavAgent.StGrappling)
         {
             yield return null;
         }
@@ -259,7 +259,7 @@ public class AgentNavEdgeClimbUp : AgentNavEdge
     public override IEnumerator TraverseThrough(NavAgent alex)
     {
         alex.vInput.GrabCheck = true;
-        alex.StateMachine.State = 7;
+        alex.StateMachine.State = NavAgent.StDummy;
         var wall = From as AgentNavNodeWall;
         var floor = To as AgentNavNodeFloor;
         alex.Speed.Y = -45;
@@ -282,7 +282,7 @@ public class AgentNavEdgeClimbUp : AgentNavEdge
         }
 
         alex.Sprite.Play("jump");
-        alex.StateMachine.State = 0;
+        alex.StateMachine.State = NavAgent.StNormal;
         alex.vInput.GrabCheck = false;
         // After the ledge, the agent aims for a spot about 16 units onto the floor, or 4 units in
         // on narrow floors, until it lands.

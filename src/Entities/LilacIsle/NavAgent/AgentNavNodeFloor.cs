@@ -29,7 +29,7 @@ public class AgentNavNodeFloor : AgentNavNode
 
     public override void OnEntry(NavAgent alex)
     {
-        alex.StateMachine.State = 0;
+        alex.StateMachine.State = StNormal;
     }
 
     public override IEnumerator TraverseWithin(NavAgent alex, Vector2 point_within, Predicate<NavAgent> within_start)

@@ -23,7 +23,7 @@ public class AgentNavNodeGrapple : AgentNavNode
     {
         // Fires the hook only when not already in grapple states 3 or 4, so an active grapple is
         // not restarted.
-        if (alex.StateMachine.State != 3 && alex.StateMachine.State != 4)
+        if (alex.StateMachine.State != StGrappling && alex.StateMachine.State != StOnGrapple)
             alex.GrappleTo(Position);
     }
 
@@ -35,9 +35,9 @@ public class AgentNavNodeGrapple : AgentNavNode
     public override IEnumerator TraverseWithin(NavAgent alex, Vector2 point_within, Predicate<NavAgent> c)
     {
         // Waits out state 3, pauses 0.25 s if in state 4, then waits for the start predicate.
-        while (alex.StateMachine.State == 3)
+        while (alex.StateMachine.State == StGrappling)
             yield return null;
-        if (alex.StateMachine.State == 4)
+        if (alex.StateMachine.State == StOnGrapple)
         {
             yield return 0.25f;
         }
@@ -70,7 +70,7 @@ public class AgentNavNodeGrapple : AgentNavNode
 
     public override bool Within(NavAgent alex)
     {
-        if (alex.StateMachine.State == 4 || alex.StateMachine.State == 3)
+        if (alex.StateMachine.State == StOnGrapple || alex.StateMachine.State == StGrappling)
         {
             // While grappling, the node counts as reached only if the hook point is within 4 of
             // it.
@@ -78,7 +78,7 @@ public class AgentNavNodeGrapple : AgentNavNode
         }
         // Otherwise the agent must face the point or be directly under or over it, be within 150
         // of it, and have clear line of sight.
-        if (alex.StateMachine.State == 4 || (int)alex.Facing == Math.Sign(Position.X - alex.X) || Position.X == alex.X)
+        if (alex.StateMachine.State == StOnGrapple || (int)alex.Facing == Math.Sign(Position.X - alex.X) || Position.X == alex.X)
         {
             if (Vector2.Distance(alex.Center, Position) < 150f)
             {

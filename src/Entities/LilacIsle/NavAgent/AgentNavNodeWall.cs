@@ -21,7 +21,7 @@ public class AgentNavNodeWall : AgentNavNode
 
     public override void OnEntry(NavAgent alex)
     {
-        alex.StateMachine.State = 1;
+        alex.StateMachine.State = StClimb;
         alex.Facing = Span.IntoWall;
         // Moves 4 pixels into the wall and stops horizontal speed so the climb state can latch on.
         alex.MoveH((int)Span.IntoWall * 4);

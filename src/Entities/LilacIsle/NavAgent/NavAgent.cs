@@ -246,7 +246,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 				Sprite.Position.Y = 0f;
 				Sprite.Rotation = 0f;
 			});
-			StateMachine.SetCallbacks(4, null, null, null, () => {
+			StateMachine.SetCallbacks(StOnGrapple, null, null, null, () => {
 				Sprite.Play("fall");
 				Audio.Play("event:/char/granny/cane_tap", Position).setVolume(0.2f);
 			});
@@ -399,7 +399,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 		/// 1.6 per second of eased progress (about 0.63s), then restores depth and normal state.
 		/// </summary>
 		public IEnumerator CustomCassetteFly(Vector2 targetPosition, Vector2 control) {
-			this.StateMachine.State = 7;
+			this.StateMachine.State = StDummy;
 
 			SimpleCurve cassetteFlyCurve = new SimpleCurve(Position, targetPosition, control);
 			float cassetteFlyLerp = 0f;
@@ -657,7 +657,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 					Dust.Burst(this.BottomCenter, -1.5707964f, 4, ParticleTypes.Dust);
 				}
 			}
-			return 0;
+			return StNormal;
 		}
 		
 		public void UpdateSprite() {
@@ -784,7 +784,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 				}
 				// Stays climbing only while a solid is directly beside her in the facing
 				// direction.
-				return (!CollideCheck<Solid>(Position + Vector2.UnitX * (int)Facing)) ? 0 : 1;
+				return (!CollideCheck<Solid>(Position + Vector2.UnitX * (int)Facing)) ? StNormal : StClimb;
 		}
 		
 		/// <summary>
@@ -962,7 +962,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 				StateMachine.State = StCarried;
 			}
 			else {
-				StateMachine.State = 4;
+				StateMachine.State = StOnGrapple;
 				Sprite.Play("on_grapple");
 				Audio.Play("event:/char/madeline/backpack_drop", Position);
 				
