@@ -118,7 +118,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle
             {
                 if (target == null)
                 {
-                    target = VirtualContent.CreateRenderTarget("ghost-memo", (int)(paper.Width * 1.5f), (int)(paper.Height * 1.5f));
+                    target = VirtualContent.CreateRenderTarget("ghost-memo", (int)(paper.Width * PaperScale), (int)(paper.Height * PaperScale));
                 }
                 Engine.Graphics.GraphicsDevice.SetRenderTarget(target);
                 Engine.Graphics.GraphicsDevice.Clear(Color.Transparent);

@@ -187,8 +187,8 @@ public class PerchComponent() : Component(true, false) {
             return 0;
         }
 
-        // Rotates the sprite so its feet point away from the perch; the constant is pi/2.
-        s.Sprite.Rotation = Calc.Angle(ActiveHook.Position, ExactCenter) - 1.57079637f;
+        // Rotates the sprite so its feet point away from the perch.
+        s.Sprite.Rotation = Calc.Angle(ActiveHook.Position, ExactCenter) - Calc.HalfPI;
         s.Sprite.Position = Calc.AngleToVector(s.Sprite.Rotation + Calc.HalfPI, -8) + CenterOffset;
         // Verlet-style rope: the position is clamped to 24 units from the perch and speed is
         // derived from position change since last frame.
