@@ -17,7 +17,6 @@ public static class MInput {
     public static GamePadData[] GamePads { get; } = Enumerable.Range(0, 4).Select(i => new GamePadData(i)).ToArray();
     public static MouseData Mouse { get; } = new();
     public static bool ControllerHasFocus => false;
-    public static bool IsControllerFocused => false;
     internal static readonly List<VirtualInput> VirtualInputs = new();
 
     public static void Update() {

@@ -30,7 +30,7 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Components
         /// </summary>
         public static bool TalkPressed() =>
             MInput.Keyboard.Pressed(Keys.F) ||
-            (MInput.IsControllerFocused && MInput.GamePads[Input.Gamepad].Pressed(Buttons.A));
+            (MInput.ControllerHasFocus && MInput.GamePads[Input.Gamepad].Pressed(Buttons.A));
 
         public override void Update()
         {

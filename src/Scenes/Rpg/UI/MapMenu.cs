@@ -42,14 +42,14 @@ public class MapMenu : RoguelikeEntity
     public static bool OpenMapCheck()
     {
         if (MInput.Keyboard.Pressed(Microsoft.Xna.Framework.Input.Keys.Tab)) return true;
-        if (!MInput.IsControllerFocused) return false;
+        if (!MInput.ControllerHasFocus) return false;
         return MInput.GamePads[Input.Gamepad].Pressed(Microsoft.Xna.Framework.Input.Buttons.LeftShoulder);
     }
     
     public static bool CloseMapCheck()
     {
         if (MInput.Keyboard.Released(Microsoft.Xna.Framework.Input.Keys.Tab)) return true;
-        if (!MInput.IsControllerFocused) return false;
+        if (!MInput.ControllerHasFocus) return false;
         return MInput.GamePads[Input.Gamepad].Released(Microsoft.Xna.Framework.Input.Buttons.LeftShoulder);
     }
 

@@ -235,7 +235,7 @@ public class ObservatoryMenu : RoguelikeEntity
             return true;
         }
 
-        if (!MInput.IsControllerFocused)
+        if (!MInput.ControllerHasFocus)
         {
             return false;
         }

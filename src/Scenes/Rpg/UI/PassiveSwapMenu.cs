@@ -79,7 +79,7 @@ public class PassiveSwapMenu : RoguelikeEntity
             return true;
         }
 
-        if (MInput.IsControllerFocused)
+        if (MInput.ControllerHasFocus)
         {
             return MInput.GamePads[Input.Gamepad].Pressed(Buttons.A);
         }
