@@ -15,11 +15,11 @@ namespace Celeste.Mod.SantasGifts25.Entities
     [CustomEntity("SantasGifts25/BigRedButtonH", "SantasGifts25/BigRedButtonV")]
     public class BigRedButtonWrapper : Entity {
 
-        private readonly BigRedButton bds;
+        private readonly BigRedButton button;
 
         public BigRedButtonWrapper(EntityData data, Vector2 offset, EntityID id)
             : base(data.Position + offset) {
-            Vector2 nodeOffset = data.Position + offset;
+            Vector2 position = data.Position + offset;
             string spriteName = data.Attr("sprite", "default");
             Sides side;
             if (data.Name.Equals("SantasGifts25/BigRedButtonH")) {
@@ -28,12 +28,12 @@ namespace Celeste.Mod.SantasGifts25.Entities
                 side = data.Bool("ceiling", false) ? Sides.Up : Sides.Down;
             }
 
-            bds = new BigRedButton(nodeOffset, side, id, spriteName, data);
+            button = new BigRedButton(position, side, id, spriteName, data);
         }
 
         public override void Added(Scene scene) {
             base.Added(scene);
-            scene.Add(bds);
+            scene.Add(button);
         }
 
         private class BigRedButton : DashSwitch {

@@ -40,7 +40,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
 
         private Vector2 Padding;
 
-        private SeekerBarrierRenderer Rect;
+        private SeekerBarrierRenderer BarrierRenderer;
 
         private float IconWidth;
         private float IconHeight;
@@ -93,22 +93,22 @@ namespace Celeste.Mod.SantasGifts25.Entities
 
             // Only the renderer that holds this barrier in its list is hidden and stripped, so
             // other barriers keep their normal look.
-            var rect = Scene.GetEntitiesByTagMask(Tags.Global | Tags.TransitionUpdate).Where(x => x is SeekerBarrierRenderer);
+            var renderers = Scene.GetEntitiesByTagMask(Tags.Global | Tags.TransitionUpdate).Where(x => x is SeekerBarrierRenderer);
 
-            foreach (SeekerBarrierRenderer rec in rect)
+            foreach (SeekerBarrierRenderer renderer in renderers)
             {
-                if (rec.list.Contains(this)) 
+                if (renderer.list.Contains(this)) 
                 {
-                    Rect = rec;
+                    BarrierRenderer = renderer;
 
-                    rec.Visible = false;
-                    rec.Components.RemoveAll<CustomBloom>();
+                    renderer.Visible = false;
+                    renderer.Components.RemoveAll<CustomBloom>();
 
-                    foreach (SeekerBarrierRenderer.Edge eds in DynamicData.For(rec).Get<List<SeekerBarrierRenderer.Edge>>("edges"))
+                    foreach (SeekerBarrierRenderer.Edge edge in DynamicData.For(renderer).Get<List<SeekerBarrierRenderer.Edge>>("edges"))
                     {
                         // Zero-length edges stop the renderer from drawing the wavy outline that
                         // would sit over the icon pattern.
-                        eds.Length = 0;
+                        edge.Length = 0;
                     }
                 }
             }
@@ -131,7 +131,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
             Engine.Graphics.GraphicsDevice.SetRenderTarget(Field);
             Engine.Graphics.GraphicsDevice.Clear(Color.Transparent);
             Draw.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, RasterizerState.CullNone, null, Matrix.CreateTranslation(-fieldOrigin.X, -fieldOrigin.Y, 0f));
-            Rect.Render();
+            BarrierRenderer.Render();
             base.Render();
             Draw.SpriteBatch.End();
 

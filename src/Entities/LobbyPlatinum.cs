@@ -54,11 +54,11 @@ public class LobbyPlatinum : SilverBerry
         On.Celeste.Strawberry.OnCollect -= hook_OnCollect;
     }
 
-    private static PlayerDeadBody hook_Die(On.Celeste.Player.orig_Die orig, Player player, Vector2 direction, bool b1, bool b2)
+    private static PlayerDeadBody hook_Die(On.Celeste.Player.orig_Die orig, Player player, Vector2 direction, bool evenIfInvincible, bool registerDeathInStats)
     {
         // The carried flag is cleared on every death; if it was set, dying sends the player to the
         // fixed lobby level with the reset flag instead of respawning.
-        PlayerDeadBody db = orig(player, direction, b1, b2);
+        PlayerDeadBody db = orig(player, direction, evenIfInvincible, registerDeathInStats);
         if (db == null)
         {
             return db;

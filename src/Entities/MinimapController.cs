@@ -120,13 +120,13 @@ namespace Celeste.Mod.SantasGifts25.Entities {
             }
 
             // Center the player relative position then multiply it by the minimap size
-            Vector2 relPlayerpos = new Vector2(relPlayerPosX - 0.5f, relPlayerPosY - 0.5f);
+            Vector2 playerOffset = new Vector2(relPlayerPosX - 0.5f, relPlayerPosY - 0.5f);
             // The map covers 480 by 240 HUD pixels, so 0.5 offsets reach its edges.
-            relPlayerpos.X *= 480;
-            relPlayerpos.Y *= 240;
+            playerOffset.X *= 480;
+            playerOffset.Y *= 240;
 
             // Center da circle
-            Vector2 relPlayerPos = Vector2.Add(mapCenter, relPlayerpos);
+            Vector2 relPlayerPos = Vector2.Add(mapCenter, playerOffset);
 
             // Draw the player as an arrow
             spacecraft.DrawCentered(relPlayerPos, Color.White, 0.6f, rotation);

@@ -24,19 +24,19 @@ namespace Celeste.Mod.SantasGifts25.Triggers;
 public class FlagToggleLookoutBlocker : LookoutBlocker {
     private readonly string _flag;
     private readonly bool _invert;
-    private Collider temp;
+    private Collider originalCollider;
     public FlagToggleLookoutBlocker(EntityData data, Vector2 offset) : base(data, offset) {
         _flag = data.Attr("flag", "");
         _invert = data.Bool("invert", false);
         // Keep the collider built by the base so it can be restored after being set to null.
-        temp = Collider;
+        originalCollider = Collider;
     }
 
     public override void Update() {
         base.Update();
         // The check runs every frame, so a flag change takes effect on the next update.
         if (SceneAs<Level>().Session.GetFlag(_flag) ^ _invert) {
-            Collider = temp;
+            Collider = originalCollider;
         } else {
             Collider = null;
         }

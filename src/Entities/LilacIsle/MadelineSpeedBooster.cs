@@ -144,9 +144,9 @@ public class MadelineSpeedBooster : Component
         MergeAnimationsFromIDToSprite(player.Sprite);
     }
 
-    private static bool GetPlayerDashing(bool yes, Player player)
+    private static bool GetPlayerDashing(bool dashAttacking, Player player)
     {
-        if (yes)
+        if (dashAttacking)
         {
             return true;
         }

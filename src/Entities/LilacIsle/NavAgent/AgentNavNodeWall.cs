@@ -156,8 +156,8 @@ public class AgentNavNodeWall : AgentNavNode
                     // Samples a point 1 pixel off the wall face every 16 pixels, using the same
                     // 150 reach and line-of-sight test as floors. The zone must be at least 6
                     // tall.
-                    var rightSide = new Vector2(Span.X - (int)Span.IntoWall, GSpanStart);
-                    if ((rightSide - grapple.Position).Length() < 150 && !solids.Collide(rightSide, grapple.Position))
+                    var offWall = new Vector2(Span.X - (int)Span.IntoWall, GSpanStart);
+                    if ((offWall - grapple.Position).Length() < 150 && !solids.Collide(offWall, grapple.Position))
                         break;
                 }
                 if (GSpanStart > Span.Bottom - 6)
@@ -166,8 +166,8 @@ public class AgentNavNodeWall : AgentNavNode
                 float GSpanEnd = Span.Bottom;
                 for (; GSpanEnd >= GSpanStart; GSpanEnd -= 16)
                 {
-                    var rightSide = new Vector2(Span.X - (int)Span.IntoWall, GSpanEnd);
-                    if ((rightSide - grapple.Position).Length() < 150 && !solids.Collide(rightSide, grapple.Position))
+                    var offWall = new Vector2(Span.X - (int)Span.IntoWall, GSpanEnd);
+                    if ((offWall - grapple.Position).Length() < 150 && !solids.Collide(offWall, grapple.Position))
                         break;
                 }
                 if (GSpanEnd < GSpanStart + 6)

@@ -155,7 +155,7 @@ public class MapMenu : RoguelikeEntity
         float mapHeight = maxY - minY;
         
         // Shifts the bounding box so its middle lands on MapCenter (960,540).
-        float baseOffset = OffsetX - mapWidth / 2 - minX;
+        float baseOffsetX = OffsetX - mapWidth / 2 - minX;
         float baseOffsetY = OffsetY - mapHeight / 2 - minY;
 
         foreach (KeyValuePair<string, RoomData> roomData in Scene.Map.Rooms)
@@ -166,7 +166,7 @@ public class MapMenu : RoguelikeEntity
             if (room.Id.ToLower().Contains("boss")) continue;
             float baseX = room.X / 4f;
             float baseY = room.Y / 4f;
-            float startX = baseOffset + baseX;
+            float startX = baseOffsetX + baseX;
             float startY = baseOffsetY + baseY;
             float width = room.Width / 4f;
             float height = room.Height / 4f;
@@ -236,7 +236,7 @@ public class MapMenu : RoguelikeEntity
         // Uses the same quarter scale and offset as the rooms, so the marker lines up with the
         // map.
         Vector2 playerPos = Player.Position / 4;
-        Draw.Rect(new Vector2(playerPos.X + baseOffset, playerPos.Y + baseOffsetY), 8f, 8f, Color.Red * Opacity);
+        Draw.Rect(new Vector2(playerPos.X + baseOffsetX, playerPos.Y + baseOffsetY), 8f, 8f, Color.Red * Opacity);
     }
 
     private void RenderCell(RoomData room, float cellX, float cellY, int gridX, int gridY, int gridWidth, int gridHeight,

@@ -150,22 +150,22 @@ public class PlayerHud : RoguelikeEntity
         // Also sets the mana regen timer to this length, so regeneration waits out the shake.
         float duration = 0.26666668f;
         Player.ManaRegenTimer = duration;
-        bool horizontal = false;
+        bool pickedLastFrame = false;
 
         while (duration > 0)
         {
             duration -= Engine.DeltaTime;
 
             // A new shake offset is picked only every other frame.
-            if (!horizontal)
+            if (!pickedLastFrame)
             {
                 // NextInt64 excludes the upper bound, so each axis is -1 or 0.
                 ShakeVector = new Vector2(Calc.Random.NextInt64(-1, 1), Calc.Random.NextInt64(-1, 1));
-                horizontal = true;
+                pickedLastFrame = true;
             }
             else
             {
-                horizontal = false;
+                pickedLastFrame = false;
             }
 
             yield return null;

@@ -26,8 +26,7 @@ public class RoutingListStar(RpgPlayer player)
         base.ApplyStatChanges(stats);
 
         stats.DamageMultiplier += 0.5f; // 50% more damage
-        int attackRateChange = (int)(stats.AttackRate * 1.5f);
-        stats.AttackRate = attackRateChange; // +50% attack delay (slower attack)
+        stats.AttackRate = (int)(stats.AttackRate * 1.5f); // +50% attack delay (slower attack)
         stats.ManaRegenFrames += 8; // +8 mana regen frames (slower regen)
 
         // Replaces the projectile movement outright, so any earlier item that set it is overridden

@@ -118,28 +118,28 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks{
                 return Enemy.Position;
             }
             RoomData currentRoom = Enemy.Player.CurrentRoomData;
-            var playerRoomBounds = new Vector2((float)currentRoom.X, (float)currentRoom.Y);
+            var roomOrigin = new Vector2((float)currentRoom.X, (float)currentRoom.Y);
             float roomWidth = currentRoom.Width;
             float roomHeight = currentRoom.Height;
             Vector2 targetCorner;
             switch (TargetCorner)
             {
                 case Corner.TopLeft:
-                    targetCorner = playerRoomBounds + new Vector2(Padding, Padding);
+                    targetCorner = roomOrigin + new Vector2(Padding, Padding);
                     break;
                 case Corner.TopRight:
                     // Right and bottom corners subtract the boss size so its whole box stays
                     // inside; e.g. a 320-wide room gives an x offset of 320 - 24 - 32 = 264.
-                    targetCorner = playerRoomBounds + new Vector2(roomWidth - Width - Padding, Padding);
+                    targetCorner = roomOrigin + new Vector2(roomWidth - Width - Padding, Padding);
                     break;
                 case Corner.BottomLeft:
-                    targetCorner = playerRoomBounds + new Vector2(Padding, roomHeight - Height - Padding);
+                    targetCorner = roomOrigin + new Vector2(Padding, roomHeight - Height - Padding);
                     break;
                 case Corner.BottomRight:
-                    targetCorner = playerRoomBounds + new Vector2(roomWidth - Width - Padding, roomHeight - Height - Padding);
+                    targetCorner = roomOrigin + new Vector2(roomWidth - Width - Padding, roomHeight - Height - Padding);
                     break;
                 default:
-                    targetCorner = playerRoomBounds + new Vector2(Padding, Padding);
+                    targetCorner = roomOrigin + new Vector2(Padding, Padding);
                     break;
             }
             return targetCorner;

@@ -53,19 +53,19 @@ namespace Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.Enemies.Bosses.Attacks {
             CurrentPhase = AttackPhase.FirstSide;
 
             RoomData currentRoom = Enemy.Player.CurrentRoomData;
-            var playerRoomBounds = new Vector2((float)currentRoom.X, (float)currentRoom.Y);
+            var roomOrigin = new Vector2((float)currentRoom.X, (float)currentRoom.Y);
             float roomWidth = currentRoom.Width;
             float roomHeight = currentRoom.Height;
 
-            float roomMidpointX = playerRoomBounds.X + roomWidth / 2f;
+            float roomMidpointX = roomOrigin.X + roomWidth / 2f;
             // The boss first goes to the side away from the player, then dashes across toward and
             // past them.
             LeftSideFirst = Enemy.Player.Position.X > roomMidpointX;
 
             // Subtracting 12, half the boss height, centres its box on the room's middle line.
-            float y = playerRoomBounds.Y + roomHeight / 2f - 12; 
-            float leftX = playerRoomBounds.X + Padding;
-            float rightX = playerRoomBounds.X + roomWidth - Padding - Width;
+            float y = roomOrigin.Y + roomHeight / 2f - 12; 
+            float leftX = roomOrigin.X + Padding;
+            float rightX = roomOrigin.X + roomWidth - Padding - Width;
 
             if (LeftSideFirst)
             {
