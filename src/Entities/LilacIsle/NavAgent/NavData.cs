@@ -124,25 +124,25 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
                         switch (entityData.Attr("nodeType", "")) {
                             case "Floor":
                                 for (int i = 0; i < NavNodes.Count; i++) {
-                                    if (NavNodes[i] is AgentNavNodeFloor floor && floor.CollideCheck(rect) && !EasyKeys.ContainsKey(entityData.Attr("easyKey", ""))) {
+                                    if (NavNodes[i] is AgentNavNodeFloor floor && floor.CollideCheck(rect)) {
                                         // A flag touching several floors keeps the first node found
                                         // for its key; an empty easyKey is still added here, unlike
                                         // for temp floors.
-                                        EasyKeys.Add(entityData.Attr("easyKey", ""), i);
+                                        EasyKeys.TryAdd(entityData.Attr("easyKey", ""), i);
                                     }
                                 }
                                 break;
                             case "Wall":
                                 for (int i = 0; i < NavNodes.Count; i++) {
-                                    if (NavNodes[i] is AgentNavNodeWall wall && wall.CollideCheck(rect) && !EasyKeys.ContainsKey(entityData.Attr("easyKey", ""))) {
-                                        EasyKeys.Add(entityData.Attr("easyKey", ""), i);
+                                    if (NavNodes[i] is AgentNavNodeWall wall && wall.CollideCheck(rect)) {
+                                        EasyKeys.TryAdd(entityData.Attr("easyKey", ""), i);
                                     }
                                 }
                                 break;
                             case "Grapple":
                                 for (int i = 0; i < NavNodes.Count; i++) {
-                                    if (NavNodes[i] is AgentNavNodeGrapple grapple && grapple.CollideCheck(rect) && !EasyKeys.ContainsKey(entityData.Attr("easyKey", ""))) {
-                                        EasyKeys.Add(entityData.Attr("easyKey", ""), i);
+                                    if (NavNodes[i] is AgentNavNodeGrapple grapple && grapple.CollideCheck(rect)) {
+                                        EasyKeys.TryAdd(entityData.Attr("easyKey", ""), i);
                                     }
                                 }
                                 break;
