@@ -253,7 +253,7 @@ namespace Celeste.Mod.SantasGifts25.Entities
             {
                 base.Render();
                 if (this.t > 0)
-                    Draw.Rect(this.parent.Position, this.parent.Width, this.parent.Height, new Color(1, 1, 1) * this.t * 2);
+                    Draw.Rect(this.parent.Position, this.parent.Width, this.parent.Height, new Color(1f, 1f, 1f) * this.t * 2);
             }
         }
 
@@ -282,11 +282,11 @@ namespace Celeste.Mod.SantasGifts25.Entities
             public override void Render()
             {
                 base.Render();
-                Draw.Line(this.Current, Calc.Approach(Current, End, Length), new Color(1, 1, 1) * 0.7f, 1.5f);
+                Draw.Line(this.Current, Calc.Approach(Current, End, Length), new Color(1f, 1f, 1f) * 0.7f, 1.5f);
                 // The node circle is drawn only while the tail reaches the node itself.
                 if (Calc.Approach(Current, End, Length) == End)
                 {
-                    Draw.Circle(End, 2, new Color(1, 1, 1), 4, 20);
+                    Draw.Circle(End, 2, new Color(1f, 1f, 1f), 4, 20);
                 }
             }
         }

@@ -111,6 +111,12 @@ public class LilacTests {
 
         Run("flag santasgifts25_lilacisle_agent_follows on", "run 150");
         Assert.InRange(240 - Alex.X, 0, 20);
+
+        // A follow begun while the scene had no player follows the player once one is there.
+        Run("player 120 160");
+        Alex.GoalRoutine = new Coroutine(Alex.FollowPlayer(null));
+        Run("run 150");
+        Assert.InRange(Math.Abs(Alex.X - 120), 0, 20);
     }
 
     [Fact]

@@ -143,6 +143,14 @@ public class RpgTests {
         Assert.All(room.Doors.Where(d => d.Scene == s), d => Assert.False(d.On));
         Assert.NotEmpty(All<ItemSpawn>(s));
         Assert.NotEmpty(All<HeartSpawn>(s));
+
+        // Wave 0 cancels wave 1; all of wave 1's points leave at once, so only the first one rolls for wave 2.
+        s.Map.AddRoom(TestHost.Map("rpg-waves.xml"), "waves", 0, 0, 0);
+        Enter(s, "waves");
+        TestHost.Run("run 100");
+        foreach (Enemy e in All<Enemy>(s)) e.RemoveSelf();
+        TestHost.Run("run 100");
+        Assert.NotEmpty(All<Enemy>(s));
     }
 
     [Fact]
@@ -393,6 +401,18 @@ public class RpgTests {
         p.Inventory.ReplaceItem((Celeste.Mod.SantasGifts25.Scenes.Rpg.Entities.PlayerInventory.PassiveItem)Activator.CreateInstance(item, p), 0);
         TestHost.Run("press MouseLeft 2");
         Assert.Equal(shots, All<Projectile>(s).Count(pr => pr.FromPlayer));
+    }
+
+    [Fact]
+    public void RoutingStarShotsFollowOneSmoothWave() {
+        RpgGameScene s = Start();
+        RpgPlayer p = s.Player;
+        p.Inventory.ReplaceItem(new RoutingListStar(p), 0);
+        TestHost.Run("press MouseLeft 2", "run 3");
+        LinearProjectile shot = All<LinearProjectile>(s).First(pr => pr.FromPlayer);
+        Vector2 move = p.PlayerStats.ProjectileMovement(shot);
+        Assert.All(Enumerable.Range(0, 20), _ => Assert.Equal(move, p.PlayerStats.ProjectileMovement(shot)));
+        Assert.NotEqual(shot.Direction * shot.Speed, move);
     }
 
     [Fact]

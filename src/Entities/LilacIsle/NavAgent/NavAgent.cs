@@ -994,7 +994,7 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 				current.OnEntry(this);
 				// While the player stands in the same node, she steps toward them only until
 				// within 20 units horizontally.
-				while (current.CollideCheck(player)) {
+				while (player != null && current.CollideCheck(player)) {
 					current.TraverseWithin(this, player.Position, a => Math.Abs(this.X - player.X) < 20f).MoveNext();
 					yield return null;
 				}
@@ -1002,9 +1002,10 @@ namespace Celeste.Mod.SantasGifts25.Entities.LilacIsle.NavAgent {
 				AgentNavNode playerTarget = null;
 				float running_dist = 200;
 				while (playerTarget == null) {
-					// If the player is missing or dead, waits 1000 seconds before searching again.
-					if (player == null || player.Dead) {
-						yield return 1000f;
+					// While the player is missing or dead, looks for the scene's player again each frame.
+					while (player == null || player.Dead) {
+						yield return null;
+						player = Scene.Tracker.GetEntity<Player>();
 					}
 					foreach (AgentNavNode node in NavData.Data.NavNodes) {
 						// A node containing the player wins at once and ends the scan; otherwise

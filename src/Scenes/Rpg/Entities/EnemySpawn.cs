@@ -87,13 +87,13 @@ public class EnemySpawn : RoguelikeEntity
                     }
                 }
             }
+        }
 
-            // A spawn marked earlier by another wave's roll leaves instead of spawning.
-            if (MarkedForDeletion)
-            {
-                RemoveSelf();
-                return;
-            }
+        // A spawn marked earlier by another wave's roll leaves instead of spawning.
+        if (MarkedForDeletion)
+        {
+            RemoveSelf();
+            return;
         }
     }
 

@@ -36,9 +36,7 @@ public class RoutingListStar(RpgPlayer player)
 
     private Vector2 WaveMovement(LinearProjectile projectile)
     {
-        // NextInt64(-1, 1) returns only -1 or 0, so the sign is -1 or 0. The offset flips or
-        // vanishes per call rather than per projectile.
-        float xOffset = (float)(Math.Sin(projectile.Time * WaveFrequency) * (WaveAmplitude * Math.Sign(Calc.Random.NextInt64(-1, 1))));
+        float xOffset = (float)(Math.Sin(projectile.Time * WaveFrequency) * WaveAmplitude);
 
         Vector2 perpendicularDir = new Vector2(-projectile.Direction.Y, projectile.Direction.X);
 
